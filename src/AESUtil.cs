@@ -1,0 +1,126 @@
+using System;
+using System.Text;
+using System.Security.Cryptography;
+namespace Brariza.Cobp.SDK
+{
+    public class AESUtil
+    {
+        public void TestAES()
+        {
+            string S = "反间谍法，地方";
+            string EncryptS =AesEncrypt(System.Text.Encoding.Default.GetBytes(S),"12345678876543211234567887654abc");
+            Console.WriteLine(EncryptS);
+            Console.WriteLine(AesDecrypt(EncryptS, "12345678876543211234567887654abc"));
+        }
+
+        /// <summary>
+        /// AES加密
+        /// </summary>
+        public static string AesEncrypt(byte[] toEncryptArray, string key)
+        {
+            byte[] keyArray = new byte[16];
+
+            RijndaelManaged rDel = new RijndaelManaged
+            {
+                Key = System.Text.Encoding.UTF8.GetBytes(key),
+                Mode = CipherMode.CBC,
+                IV = keyArray,
+                Padding = PaddingMode.PKCS7
+            };
+
+            ICryptoTransform cTransform = rDel.CreateEncryptor();
+            byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+            return Convert.ToBase64String(resultArray, 0, resultArray.Length);
+        }
+
+        /// <summary>
+        /// AES加密
+        /// </summary>
+        public static byte[] AesEncryptSec(byte[] toEncryptArray, string key)
+        {
+            byte[] keyArray = new byte[16];
+
+            RijndaelManaged rDel = new RijndaelManaged
+            {
+                Key = System.Text.Encoding.UTF8.GetBytes(key),
+                Mode = CipherMode.CBC,
+                IV = keyArray,
+                Padding = PaddingMode.PKCS7
+            };
+
+            ICryptoTransform cTransform = rDel.CreateEncryptor();
+            byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+
+            return resultArray;
+        }
+
+        /// <summary>
+        /// AES解密
+        /// </summary>
+        public static string AesDecrypt(string str, string key)
+        {
+            if (string.IsNullOrEmpty(str)) return null;
+
+            Byte[] toEncryptArray = Convert.FromBase64String(str);
+
+            RijndaelManaged rDel = new RijndaelManaged
+            {
+                Key = System.Text.Encoding.UTF8.GetBytes(key),
+                Mode = CipherMode.CBC,
+                IV = new byte[16],
+                Padding = PaddingMode.PKCS7
+            };
+
+            ICryptoTransform cTransform = rDel.CreateDecryptor();
+            Byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+
+            return System.Text.Encoding.Default.GetString(resultArray);
+
+        }
+
+        /// <summary>
+        /// AES解密
+        /// </summary>
+        public static byte[] AesDecryptSec(string str, string key)
+        {
+            if (string.IsNullOrEmpty(str)) return null;
+            Byte[] toEncryptArray = Convert.FromBase64String(str);
+
+            byte[] keyArray = new byte[16];
+
+            RijndaelManaged rDel = new RijndaelManaged
+            {
+                Key = System.Text.Encoding.UTF8.GetBytes(key),
+                Mode = CipherMode.CBC,
+                IV = keyArray,
+                Padding = PaddingMode.PKCS7
+            };
+
+            ICryptoTransform cTransform = rDel.CreateDecryptor();
+            Byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+
+            return resultArray;
+        }
+
+        public static byte[] AesDecryptThird(byte[] byteContent, string key)
+        {
+            byte[] toEncryptArray = byteContent;
+
+            byte[] keyArray = new byte[16];
+
+            RijndaelManaged rDel = new RijndaelManaged
+            {
+                Key = System.Text.Encoding.UTF8.GetBytes(key),
+                Mode = CipherMode.CBC,
+                IV = keyArray,
+                Padding = PaddingMode.PKCS7
+            };
+
+            ICryptoTransform cTransform = rDel.CreateDecryptor();
+            Byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+
+            return resultArray;
+        }
+
+    }
+}

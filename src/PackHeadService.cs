@@ -1,0 +1,169 @@
+using Com.Dcits.Newtonsoft.Json;
+using Com.Dcits.Newtonsoft.Json.Linq;
+using log4net;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+
+namespace Brariza.Cobp.SDK
+{
+    /// <summary>
+    /// 为bean生成公共域
+    /// </summary>
+    public class PackHeadService
+    {
+        private static readonly ILog log = LogManager.GetLogger("PackHeadService");
+
+        /// <summary>
+        /// 打包头根据bean
+        /// </summary>
+        /// <param name="productID"></param>
+        /// <param name="bean"> </param>
+        /// <param name="token"></param>
+        /// <returns></returns>
+        public static SDKRequestHead packReqHeadByBean(string productID, AbstractBussinessBean bean, String token)
+        {
+
+            SDKRequestHead head = null;
+            if ((null) == bean)
+            {
+                head = new SDKRequestHead();
+            }
+            else
+            {
+                head = bean.getRequestHead();
+            }
+
+            head.appKey = ConfigFile.APP_KEY;
+            head.rndmNum = StrUtil.CreateRandCdkeys(16);
+            if (token == null)
+            {
+                Dictionary<string, string> dicMap = KeyStoreFactory.getInstance().DicMap;
+                head.appToken = dicMap == null ? null : dicMap["token"];
+
+            }
+            else
+            {
+                head.appToken = token;
+            }
+
+            head.macAdr = LocalAddressUtil.GetNetworkAdpaterID();
+            head.ipAdr = LocalAddressUtil.GetLocalIP();
+            head.txnModDsc = VersionFlag.TXN_MODDSC;
+            head.sdkVNo = VersionFlag.VERSION;
+            String reqJnlNo = DateTime.Now.ToString("yyyyMMdd");
+            head.rqsDt = reqJnlNo;
+            head.rqsTm = DateTime.Now.ToString("HHmmssfff");
+            
+            return head;
+        }
+
+        /// <summary>
+        /// 打包头根据json
+        /// </summary>
+        /// <param name="productID"></param>
+        /// <param name="json"> </param>
+        /// <param name="token"></param>
+        /// <returns></returns>
+        public static SDKRequestHead packReqHeadByJson(string productID, String json, String token)
+        {
+
+            SDKRequestHead head = new SDKRequestHead();
+            Dictionary<String, Object> ret1 = JsonConvert.DeserializeObject<Dictionary<String, Object>>(json);
+            JObject requestHead = null;
+            if (ret1.ContainsKey(Constants.TRAN_MESSAGE_HEAD_NAME))
+            {
+                requestHead = (JObject)ret1[Constants.TRAN_MESSAGE_HEAD_NAME];
+            }
+            if (requestHead != null)
+            {
+                if (requestHead.Property(Constants.API_VNo) != null)
+                {
+                    head.apiVNo = requestHead[Constants.API_VNo].ToString();
+                }
+                if (requestHead.Property(Constants.MAC_Adr) != null)
+                {
+                    head.macAdr = requestHead[Constants.MAC_Adr].ToString();
+                }
+                if (requestHead.Property(Constants.RcvPrt_AccNo) != null)
+                {
+                    head.rcvPrtAccNo = requestHead[Constants.RcvPrt_AccNo].ToString();
+                }
+                if (requestHead.Property(Constants.PD_VNo) != null)
+                {
+                    head.pdVNo = requestHead[Constants.PD_VNo].ToString();
+                }
+                if (requestHead.Property(Constants.Pyr_AccNo) != null)
+                {
+                    head.pyrAccNo = requestHead[Constants.Pyr_AccNo].ToString();
+                }
+                if (requestHead.Property(Constants.RcvPy_Amt) != null)
+                {
+                    head.rcvPyAmt = requestHead[Constants.RcvPy_Amt].ToString();
+                }
+                if (requestHead.Property(Constants.Rqs_Jrnl_No) != null)
+                {
+                    head.rqsJrnlNo = requestHead[Constants.Rqs_Jrnl_No].ToString();
+                }
+            }
+
+            head.appKey = ConfigFile.APP_KEY;
+            head.rndmNum = StrUtil.CreateRandCdkeys(16);
+            head.appToken = token;
+
+            head.macAdr = LocalAddressUtil.GetNetworkAdpaterID();
+            head.ipAdr = LocalAddressUtil.GetLocalIP();
+            head.txnModDsc = VersionFlag.TXN_MODDSC;
+            head.sdkVNo = VersionFlag.VERSION;
+
+            head.rqsDt = DateTime.Now.ToString("yyyyMMdd");
+            head.rqsTm = DateTime.Now.ToString("HHmmss");
+            return head;
+        }
+
+        /// <summary>
+        /// C#文件上传报文头构建 和上面的区分开
+        /// </summary>
+        /// <param name="productID"></param>
+        /// <param name="json"></param>
+        /// <param name="token"></param>
+        /// <returns></returns>
+        public static TransferRequestHead packUploadReqHeadByJson(string productID, String json, String token)
+        {
+
+            TransferRequestHead head = new TransferRequestHead();
+            Dictionary<String, Object> ret1 = JsonConvert.DeserializeObject<Dictionary<String, Object>>(json);
+            if (ret1.Count != 0 && ret1.ContainsKey("Head"))
+            {
+
+                string requestHeadObj = ret1["Head"].ToString();
+                Dictionary<String, String> requestHead = JsonConvert.DeserializeObject<Dictionary<String, String>>(requestHeadObj);
+                if (requestHead != null)
+                {
+                    head.apiVNo = requestHead["API_VNo"];
+                    head.mrchID = requestHead["Mrch_ID"];
+                    head.rcvPrtAccNo = requestHead["RcvPrt_AccNo"];
+                    head.pdVNo = requestHead["PD_VNo"];
+                    head.pyrAccNo = requestHead["Pyr_AccNo"];
+                    head.rcvPyAmt = requestHead["RcvPy_Amt"];
+                    head.rqsJrnlNo = requestHead["Rqs_Jrnl_No"];
+                    head.SliceID = requestHead["Slice_ID"];
+                }
+            }
+
+            head.appKey = ConfigFile.APP_KEY;
+            head.rndmNum = StrUtil.CreateRandCdkeys(16);
+            head.appToken = token;
+
+            head.macAdr = LocalAddressUtil.GetNetworkAdpaterID();
+            head.ipAdr = LocalAddressUtil.GetLocalIP();
+            head.txnModDsc = VersionFlag.TXN_MODDSC;
+            head.sdkVNo = VersionFlag.VERSION;
+
+            head.rqsDt = DateTime.Now.ToString("yyyyMMdd");
+            head.rqsTm = DateTime.Now.ToString("HHmmss");
+            return head;
+        }
+
+    }
+}
