@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Com.Dcits.Newtonsoft.Json;
+using Newtonsoft.Json;
 using System.IO;
 using log4net;
-using Com.Teltevan.Cobp.Sdk.Transfer;
-using Com.Teltevan.Cobp.Sdk.Tools;
+using Brariza.Jalneno.SDK;
 
 namespace Brariza.Cobp.SDK
 {

@@ -8,7 +8,7 @@ namespace Brariza.Cobp.SDK
     using System.Security.Cryptography;
     using System.Security.Cryptography.X509Certificates;
     using System.Text;
-    using Com.Calridex.Newtonsoft.Json;
+    using Newtonsoft.Json;
     using log4net;
 
     /// <summary>

@@ -1,4 +1,4 @@
-using Com.Dcits.Newtonsoft.Json;
+using Newtonsoft.Json;
 using log4net;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using Com.Dcits.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Brariza.Cobp.SDK
 {

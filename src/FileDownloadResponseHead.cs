@@ -1,4 +1,4 @@
-using Com.Dcits.Newtonsoft.Json;
+using Newtonsoft.Json;
 using System;
 
 namespace Brariza.Cobp.SDK

@@ -1,5 +1,5 @@
 using System;
-using Com.Dcits.Newtonsoft.Json;
+using Newtonsoft.Json;
 namespace Brariza.Cobp.SDK
 {
     /// <summary>

@@ -1,5 +1,5 @@
-using Com.Dcits.Newtonsoft.Json;
-using Com.Dcits.Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using log4net;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using System;
 using System.Net.Security;
 using System.Runtime.Serialization.Json;
 using System.Security.Cryptography.X509Certificates;
-using Brariza.Jalneno.SDK;
+using Brariza.Cobp.SDK;
 using System.IO;
 
 namespace CSharpSDKDemo
@@ -18,18 +18,17 @@ namespace CSharpSDKDemo
             string strProFolderPath = Path.GetFullPath("../..");
             //配置文件路径相对路径（与程序同目录）
             string configFilePath = "/config.ini";
-            //token
-            string token = "YOUR_TOKEN";
+            //商户私钥，取自命令行第一个参数
+            string privateKey = args[0];
             // init must run before sendFile; it takes the program folder, the config path relative
-            // to that folder, and the token.
-            BrarizaSDK.init(strProFolderPath, configFilePath, token);
+            // to that folder, and the merchant's private key.
+            BrarizaSDK.init(strProFolderPath, configFilePath, privateKey);
 
            
             
-            // The file travels as a byte array. The path is a verbatim string, so the doubled
-            // backslashes stay in the path as written.
+            // The byte array is empty, so sendFile reads the file named by the second argument.
             var respvalue = BrarizaSDK.sendFile("","productId"
-                                       , "open-filegateway", @"D:\\test\\abc.txt", new byte[]{});
+                                       , "open-filegateway", args[1], new byte[]{});
            
             Console.WriteLine($"响应内容:"+respvalue);
             

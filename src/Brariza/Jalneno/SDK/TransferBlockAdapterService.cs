@@ -2,8 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
-using Com.Dcits.Newtonsoft.Json;
+using Newtonsoft.Json;
 using log4net;
+using Brariza.Cobp.SDK;
 using log4net.Core;
 
 namespace Brariza.Jalneno.SDK

@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Com.Dcits.Newtonsoft.Json;
+using Newtonsoft.Json;
 using log4net;
+using Brariza.Cobp.SDK;
 
 namespace Brariza.Jalneno.SDK
 {

@@ -1,8 +1,9 @@
-using Com.Dcits.Newtonsoft.Json;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Text;
 using log4net;
+using Brariza.Cobp.SDK;
 
 namespace Brariza.Jalneno.SDK
 {
