@@ -163,13 +163,13 @@ namespace Brariza.Cobp.SDK
                 }
                 Dictionary<String, Object> devResMap = approveDev();
                 // Throws SDKException SDK0100011 on any status other than 0; an approveDev failure
-                // yields status 1, so it ends here.
+                // yields status 1 and no respValue, so it ends here before respValue is read.
                 approveStatus = Convert.ToInt32(devResMap["status"].ToString());
-                approveResp = devResMap["respValue"].ToString();
                 if (approveStatus != 0)
                 {
                     throw new SDKException(SDKEnum.SDK0100011);
                 }
+                approveResp = devResMap["respValue"].ToString();
 
                 // Read again because approveDev is expected to store a new token and expiry in the
                 // key store.
@@ -184,11 +184,11 @@ namespace Brariza.Cobp.SDK
                 {
                     devResMap = approveDev();
                     approveStatus = Convert.ToInt32(devResMap["status"].ToString());
-                    approveResp = devResMap["respValue"].ToString();
                     if (approveStatus != 0)
                     {
                         throw new SDKException(SDKEnum.SDK0100011);
                     }
+                    approveResp = devResMap["respValue"].ToString();
                 }
             }
         }

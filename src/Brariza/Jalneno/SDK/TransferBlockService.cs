@@ -25,9 +25,9 @@ namespace Brariza.Jalneno.SDK
         public static String download(String strUrl, String filePath,String saveFileName, FileInformation fileInfo)
         {
 
-            // Block count is size / block size + 1. For example, 10000 / 4096 + 1 = 3, and 8192 /
-            // 4096 + 1 = 3 as well.
-            int number = (int)(fileInfo.FileSize / fileInfo.BlockSize) + 1;
+            // Block count is size / block size rounded up, the blocks that hold data. For example,
+            // 10000 / 4096 gives 3, and 8192 / 4096 gives 2.
+            int number = (int)((fileInfo.FileSize + fileInfo.BlockSize - 1) / fileInfo.BlockSize);
 
             String randomKey = fileInfo.RandomKey;
             String cntrKey = fileInfo.CntrKey;
@@ -280,7 +280,8 @@ namespace Brariza.Jalneno.SDK
             Queue<int> eqFaultFailpQueue = new Queue<int>();
 
             int indexer = 1;
-            // This uses the same count rule as download: size / block size + 1.
+            // The count is size / block size + 1, one more than the blocks when the size is a
+            // whole multiple of the block size.
             int blockNum = (int)(fileInfo.FileSize / fileInfo.BlockSize) + 1;
             int faultnum = blockNum;
             int count = 0;
