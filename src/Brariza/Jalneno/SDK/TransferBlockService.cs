@@ -218,7 +218,7 @@ namespace Brariza.Jalneno.SDK
             string lastBitmap = respMap[Constants.Block_Index];
 
             Queue<int> uploadQueue = new Queue<int>();
-            long count = fileInformation.FileSize / blockSize;
+            long count = (fileInformation.FileSize + blockSize - 1) / blockSize;
 
             // The bitmap comes as Base64. Each decoded byte supplies 8 bits, most significant
             // first.
@@ -234,7 +234,7 @@ namespace Brariza.Jalneno.SDK
             }
 
             //获取未上传的分片索引
-            string blockIndex = bitmap.ToString().Substring(0, 4);
+            string blockIndex = bitmap.ToString().Substring(0, (int)count);
             int index = 1;
             foreach (char c in blockIndex)
             {
@@ -255,6 +255,7 @@ namespace Brariza.Jalneno.SDK
             fileInformation.BlockSize = blockSize;
             fileInformation.RandomKey = randomKey;
             fileInformation.CntrKey = cntrKey;
+            fileInformation.AuthCode = respMap[Constants.Auth_Code];
             string result = uploadSpecificBlock("fileinfo/fileUpLoad", fileInformation, reqHead, uploadQueue);
             return result;
         }
