@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Brariza.Cobp.SDK.Tests
+{
+    /// <summary>The checks and error paths that the jobs rest on.</summary>
+    [Collection("SDK")]
+    public class ErrorPathTests
+    {
+        private readonly StandIn standIn;
+
+        public ErrorPathTests(StandIn standIn)
+        {
+            this.standIn = standIn;
+            Assert.True(standIn.Init());
+        }
+
+        [Fact]
+        public void ReplyWhoseSignatureDoesNotMatchFailsTheCheck()
+        {
+            string dek = StrUtil.CreateRandCdkeys(16), cntrKey = StrUtil.CreateRandCdkeys(16);
+            byte[] json = Encoding.UTF8.GetBytes("{\"Head\":{\"Txn_Rsp_Cd_Dsc\":\"000000\"},\"Data\":{}}");
+            byte[] otherHash = HashUtil.sha256("{\"Head\":{\"Txn_Rsp_Cd_Dsc\":\"999999\"},\"Data\":{}}");
+            string reply = "{\"" + Constants.SCRT_TRAN_MESSAGE_DATA_NAME + "\":\"" + AESUtil.AesEncrypt(json, dek) + "\",\""
+                + Constants.SCRT_TRAN_MESSAGE_SGN_NAME + "\":\"" + Convert.ToBase64String(AESUtil.AesEncryptSec(otherHash, cntrKey)) + "\"}";
+            var e = Assert.Throws<SDKException>(() => CommonSecurityService.decryServiceMessage(reply, dek, cntrKey));
+            Assert.Equal(SDKExceptionEnums.GetEnumDescription(SDKEnum.SDK0200011), e.ErrorCode);
+
+            // An authentication reply signed with a key that is not the bank's.
+            string merchantSign = RSAUtil.RSASign(HashUtil.sha256Sec(json), StandIn.MerchantPrivateKey);
+            string approveReply = "{\"" + Constants.SCRT_TRAN_MESSAGE_DATA_NAME + "\":\"" + AESUtil.AesEncrypt(json, dek) + "\",\""
+                + Constants.SCRT_TRAN_MESSAGE_SGN_NAME + "\":\"" + AESUtil.AesEncrypt(Encoding.UTF8.GetBytes(merchantSign), dek) + "\"}";
+            Assert.Throws<SDKException>(() => ApproveDevService.decryString(approveReply, dek));
+        }
+
+        private static string DownloadReply(string retCode, string name)
+        {
+            return "{\"Head\":{},\"Data\":{\"retCode\":\"" + retCode + "\",\"data\":{\"originalFilename\":\"" + name + "\",\"fileBytes\":\"aGk=\"}}}";
+        }
+
+        [Fact]
+        public void InlineDownloadWritesOnlyAGoodReplyInsideTheFolder()
+        {
+            string folder = standIn.NewFolder();
+            Directory.CreateDirectory(folder);
+            Assert.Throws<IOException>(() => BrarizaSDK.handleFileDowloadRes("id", folder, DownloadReply("0000", "../escaped.txt")));
+            Assert.False(File.Exists(Path.Combine(standIn.Folder, "escaped.txt")));
+
+            Assert.Equal("1001", BrarizaSDK.handleFileDowloadRes("id", folder, DownloadReply("1001", "kept.txt")).RetCode);
+            Assert.Empty(Directory.GetFiles(folder));
+        }
+
+        [Fact]
+        public void BlockTransferWithAnEmptyArgumentAnswersEmpty()
+        {
+            Assert.Equal("", BrarizaSDK.upload(""));
+            Assert.Equal("", BrarizaSDK.download("", "password", standIn.NewFolder()));
+            Assert.Equal("", BrarizaSDK.download("fileId", "", standIn.NewFolder()));
+        }
+
+        [Fact]
+        public void FailedAuthenticationGivesAnErrorReply()
+        {
+            string merchantKey = ConfigFile.PRIVATE_KEY;
+            try
+            {
+                ConfigFile.PRIVATE_KEY = StandIn.BankPrivateKey;
+                KeyStoreFactory.getInstance().DicMap = null;
+                var reply = JObject.Parse(BrarizaSDK.send("prod", "P001", "echo", "{\"Data\":{}}"));
+                Assert.Equal("SDK0100011", (string)reply["Head"][Constants.Txn_Rsp_Cd_Dsc]);
+            }
+            finally
+            {
+                ConfigFile.PRIVATE_KEY = merchantKey;
+            }
+        }
+
+        [Fact]
+        public void FileOfAWholeNumberOfBlocksDownloadsWhole()
+        {
+            string path = standIn.NewFile(2048);
+            var uploaded = JObject.Parse(BrarizaSDK.upload(path))["Data"];
+            string folder = standIn.NewFolder();
+            var result = JObject.Parse(BrarizaSDK.download((string)uploaded[Constants.File_ID], (string)uploaded[Constants.Auth_Code], folder));
+            Assert.Equal(Constants.BUSSNIESS_SUCC_CODE, (string)result["Head"][Constants.Txn_Rsp_Cd_Dsc]);
+            Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(Path.Combine(folder, Path.GetFileName(path))));
+        }
+    }
+}
