@@ -243,6 +243,33 @@ namespace Brariza.Cobp.SDK.Tests
             Assert.False(BrarizaSDKTools.approveDecry(approveReply, BrarizaSDKTools.approveEncry()).Status);
         }
 
+        [Fact]
+        public void HttpsAdaptersCarryCallsAndBlockTransfers()
+        {
+            string gateway = ConfigFile.PUBLIC_URL, fileServer = ConfigFile.FILE_SERVER_URL, keyPath = ConfigFile.KEY_PATH;
+            try
+            {
+                ConfigFile.PUBLIC_URL = "https://127.0.0.1:" + standIn.HttpsPort + "/gateway";
+                ConfigFile.FILE_SERVER_URL = "https://127.0.0.1:" + standIn.HttpsPort + "/fileserver";
+                ConfigFile.KEY_PATH = Path.Combine(StandIn.Root, "stubs", "tls", "client.cer");
+                KeyStoreFactory.getInstance().DicMap = null;
+                Assert.Equal("tls", (string)Send("echo", "{\"Data\":{\"over\":\"tls\"}}")["Data"]["over"]);
+
+                string path = standIn.NewFile(3000), folder = standIn.NewFolder();
+                var uploaded = JObject.Parse(BrarizaSDK.upload(path))["Data"];
+                var result = JObject.Parse(BrarizaSDK.download((string)uploaded[Constants.File_ID], (string)uploaded[Constants.Auth_Code], folder));
+                Assert.Equal(Constants.BUSSNIESS_SUCC_CODE, (string)result["Head"][Constants.Txn_Rsp_Cd_Dsc]);
+                Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(Path.Combine(folder, Path.GetFileName(path))));
+            }
+            finally
+            {
+                ConfigFile.PUBLIC_URL = gateway;
+                ConfigFile.FILE_SERVER_URL = fileServer;
+                ConfigFile.KEY_PATH = keyPath;
+                KeyStoreFactory.getInstance().DicMap = null;
+            }
+        }
+
         private static string RunMain(string typeName, params string[] args)
         {
             Assembly sdk = typeof(BrarizaSDK).Assembly;

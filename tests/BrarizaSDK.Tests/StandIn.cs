@@ -17,7 +17,7 @@ namespace Brariza.Cobp.SDK.Tests
     }
 
     /// <summary>
-    /// Starts the bank's stand-in from stubs/ on a free port, writes a config.ini that points at it and
+    /// Starts the bank's stand-in from stubs/ on free HTTP and HTTPS ports, writes a config.ini that points at it and
     /// stops it when the tests end. The SDK's state is static, so every test runs in this one collection.
     /// </summary>
     public class StandIn : IDisposable
@@ -28,7 +28,7 @@ namespace Brariza.Cobp.SDK.Tests
         public static readonly string BankPrivateKey = PemBody("bank_private.pem");
 
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "brariza-tests-" + Guid.NewGuid().ToString("N"));
-        public readonly int Port = FreePort();
+        public readonly int Port = FreePort(), HttpsPort = FreePort();
         /// <summary>What init answered for a config file that is not there, asked before any other init.</summary>
         public readonly bool MissingConfigInit;
         private readonly Process process;
@@ -36,7 +36,12 @@ namespace Brariza.Cobp.SDK.Tests
         public StandIn()
         {
             Directory.CreateDirectory(Folder);
-            process = Start("--port", Port.ToString());
+            // Mono trusts the stand-in's test CA the way it trusts any CA: from its user store.
+            Process.Start(new ProcessStartInfo("cert-sync", "--quiet --user \"" + Path.Combine(Root, "stubs", "tls", "ca.crt") + "\"")
+            {
+                UseShellExecute = false,
+            }).WaitForExit();
+            process = Start("--port", Port.ToString(), "--https-port", HttpsPort.ToString());
             string config = File.ReadAllText(Path.Combine(Root, "src", "config.ini")).Replace("127.0.0.1:18760", "127.0.0.1:" + Port);
             // The file's key is not the merchant's: init's privateKey argument has to replace it.
             File.WriteAllText(Path.Combine(Folder, "config.ini"), Regex.Replace(config, "PRIVATE_KEY=.*", "PRIVATE_KEY=not-a-key"));
