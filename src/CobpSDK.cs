@@ -127,9 +127,10 @@ namespace Brariza.Cobp.SDK
 
         public static string decryString(string resp, string randomKey)
         {
+            // A plain reply carries no signature to check, so it is refused.
             if (!isClipertText(resp))
             {
-                return resp;
+                throw new SDKException(SDKExceptionEnums.GetEnumDescription(SDKEnum.SDK0200011));
             }
             Dictionary<string, string> jssonResp =
                 JsonConvert.DeserializeObject<Dictionary<string, string>>(resp);
@@ -181,8 +182,8 @@ namespace Brariza.Cobp.SDK
         {
             try
             {
-                Dictionary<string, string> reqMessage =
-                    JsonConvert.DeserializeObject<Dictionary<string, string>>(json);
+                Dictionary<string, object> reqMessage =
+                    JsonConvert.DeserializeObject<Dictionary<string, object>>(json);
                 if (reqMessage.ContainsKey(Constants.TRAN_MESSAGE_HEAD_NAME))
                 {
                     return false;

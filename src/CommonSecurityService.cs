@@ -375,9 +375,10 @@ namespace Brariza.Cobp.SDK
         public static String callbackDecryMessage(String respJson, String privateKey)
         {
 
+            // A plain message carries no signature to check, so it is refused.
             if (!isClipertText(respJson))
             {
-                return respJson;
+                throw new SDKException(SDKExceptionEnums.GetEnumDescription(SDKEnum.SDK0200011));
             }
             Dictionary<String, String> ret = JsonConvert.DeserializeObject<Dictionary<String, String>>(respJson);
            
@@ -403,9 +404,10 @@ namespace Brariza.Cobp.SDK
         public static String callbackDecryMessage4Test(String respJson, String privateKey)
         {
 
+            // A plain message carries no signature to check, so it is refused.
             if (!isClipertText(respJson))
             {
-                return respJson;
+                throw new SDKException(SDKExceptionEnums.GetEnumDescription(SDKEnum.SDK0200011));
             }
             Dictionary<String, String> ret = JsonConvert.DeserializeObject<Dictionary<String, String>>(respJson);
             
@@ -431,9 +433,10 @@ namespace Brariza.Cobp.SDK
         public static String decryString(String respJson, String randomKey, String cnTrKey)
         {
 
+            // A plain message carries no signature to check, so it is refused.
             if (!isClipertText(respJson))
             {
-                return respJson;
+                throw new SDKException(SDKExceptionEnums.GetEnumDescription(SDKEnum.SDK0200011));
             }
             Dictionary<String, String> ret = JsonConvert.DeserializeObject<Dictionary<String, String>>(respJson);
            
@@ -472,7 +475,7 @@ namespace Brariza.Cobp.SDK
             try
             {
                 log.Info("isClipertText:" + json);
-                Dictionary<String, String> ret = JsonConvert.DeserializeObject<Dictionary<String, String>>(json);
+                Dictionary<String, Object> ret = JsonConvert.DeserializeObject<Dictionary<String, Object>>(json);
                 
                 if (ret.ContainsKey(Constants.TRAN_MESSAGE_HEAD_NAME))
                 {

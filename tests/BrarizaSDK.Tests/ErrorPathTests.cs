@@ -34,6 +34,13 @@ namespace Brariza.Cobp.SDK.Tests
             string approveReply = "{\"" + Constants.SCRT_TRAN_MESSAGE_DATA_NAME + "\":\"" + AESUtil.AesEncrypt(json, dek) + "\",\""
                 + Constants.SCRT_TRAN_MESSAGE_SGN_NAME + "\":\"" + AESUtil.AesEncrypt(Encoding.UTF8.GetBytes(merchantSign), dek) + "\"}";
             Assert.Throws<SDKException>(() => ApproveDevService.decryString(approveReply, dek));
+
+            // A plain reply has no signature to check, so it is refused like a bad one.
+            string plain = "{\"Head\":{\"Txn_Rsp_Cd_Dsc\":\"000000\"},\"Data\":{\"Token\":\"t\"}}";
+            e = Assert.Throws<SDKException>(() => CommonSecurityService.decryServiceMessage(plain, dek, cntrKey));
+            Assert.Equal(SDKExceptionEnums.GetEnumDescription(SDKEnum.SDK0200011), e.ErrorCode);
+            e = Assert.Throws<SDKException>(() => ApproveDevService.decryString(plain, dek));
+            Assert.Equal(SDKExceptionEnums.GetEnumDescription(SDKEnum.SDK0200011), e.ErrorCode);
         }
 
         private static string DownloadReply(string retCode, string name)

@@ -220,6 +220,8 @@ namespace Brariza.Cobp.SDK.Tests
             message[Constants.SCRT_TRAN_MESSAGE_SGN_NAME] = (sign[0] == 'A' ? "B" : "A") + sign.Substring(1);
             var e = Assert.Throws<SDKException>(() => BrarizaSDK.callBackDecrypt(message.ToString(), StandIn.MerchantPrivateKey));
             Assert.Equal(SDKExceptionEnums.GetEnumDescription(SDKEnum.SDK0200011), e.ErrorCode);
+            e = Assert.Throws<SDKException>(() => BrarizaSDK.callBackDecrypt("{\"Head\":{},\"Data\":{\"notice\":\"支付成功\"}}", StandIn.MerchantPrivateKey));
+            Assert.Equal(SDKExceptionEnums.GetEnumDescription(SDKEnum.SDK0200011), e.ErrorCode);
         }
 
         [Fact]
