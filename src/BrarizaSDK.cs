@@ -48,7 +48,7 @@ namespace Brariza.Cobp.SDK
             log.Info("交易加密前的请求报文:" + data);
             /* 报文解密 */
             string m2 = CommonSecurityService.callbackDecryMessage(data, privateKey);
-            log.Info("交易加密后的请求报文：" + m2);
+            log.Info("交易解密后的请求报文长度：" + m2.Length);
             return m2;
         }
 

@@ -317,7 +317,7 @@ namespace Brariza.Cobp.SDK
             JsonUtil.appendStruct(ret, Constants.TRAN_MESSAGE_HEAD_NAME, retHead, true);
             JsonUtil.appendStruct(ret, Constants.TRAN_MESSAGE_DATA_NAME, retData, false);
 
-            log.Info("SDK返回给调用者的报文:"+ret.ToString());
+            log.Info("SDK返回给调用者的报文头:" + retHead);
 
             retValue.Add("respValue", ret.ToString());
             retValue.Add("dev", dev);
@@ -365,7 +365,7 @@ namespace Brariza.Cobp.SDK
             JsonUtil.appendStruct(ret, Constants.TRAN_MESSAGE_HEAD_NAME, retHead, true);
             JsonUtil.appendStruct(ret, Constants.TRAN_MESSAGE_DATA_NAME, retData, false);
 
-            log.Info("SDK返回给调用者的报文:" + ret.ToString());
+            log.Info("SDK返回给调用者的报文头:" + retHead);
 
             retValue.Add("respValue", ret.ToString());
             retValue.Add("dev", dev);
@@ -389,7 +389,7 @@ namespace Brariza.Cobp.SDK
             String sgn = ret[Constants.SCRT_TRAN_MESSAGE_SGN_NAME];
             byte[] respbyte =  AESUtil.AesDecryptThird(Convert.FromBase64String(data), decryptkey);
             var calbackRet = Encoding.UTF8.GetString(respbyte);
-            log.Info("解密后的响应报文:" + Encoding.UTF8.GetString(respbyte));
+            log.Info("解密后的响应报文长度:" + respbyte.Length);
             byte[] respbyteSha256 = HashUtil.sha256Sec(respbyte);
             byte[] respByteSha256Aes = AESUtil.AesEncryptSec(respbyteSha256, decryptkey);
             String newSign = Convert.ToBase64String(respByteSha256Aes);
@@ -418,7 +418,7 @@ namespace Brariza.Cobp.SDK
             String sgn = ret[Constants.SCRT_TRAN_MESSAGE_SGN_NAME];
             byte[] respbyte = AESUtil.AesDecryptThird(Convert.FromBase64String(data), decryptkey);
             string calbackRet = Encoding.UTF8.GetString(respbyte);
-            log.Info("解密后的响应报文:" + Encoding.UTF8.GetString(respbyte));
+            log.Info("解密后的响应报文长度:" + respbyte.Length);
             byte[] respbyteSha256 = HashUtil.sha256Sec(respbyte);
             byte[] respByteSha256Aes = AESUtil.AesEncryptSec(respbyteSha256, decryptkey);
             String newSign = Convert.ToBase64String(respByteSha256Aes);
@@ -444,7 +444,7 @@ namespace Brariza.Cobp.SDK
             String sgn = ret[Constants.SCRT_TRAN_MESSAGE_SGN_NAME];
             byte[] respbyte = AESUtil.AesDecryptThird(Convert.FromBase64String(data), randomKey);
             var retResp = Encoding.UTF8.GetString(respbyte);
-            log.Info("解密后的响应报文:" + Encoding.UTF8.GetString(respbyte));
+            log.Info("解密后的响应报文长度:" + respbyte.Length);
             byte[] respbyteSha256 = HashUtil.sha256Sec(respbyte);
             byte[] respByteSha256Aes = AESUtil.AesEncryptSec(respbyteSha256, cnTrKey);
             String newSign = Convert.ToBase64String(respByteSha256Aes);

@@ -125,6 +125,11 @@ namespace Brariza.Cobp.SDK.Tests
             string path = standIn.NewFile(3000);
             byte[] bytes = File.ReadAllBytes(path);
             var fromDisk = JObject.Parse(BrarizaSDK.sendFile("", "P001", "open-filegateway", path, new byte[] { }));
+            // The decrypted reply is not written to the log.
+            using (var log = new StreamReader(new FileStream(Path.Combine(standIn.Folder, "log", "sdk.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                Assert.DoesNotContain((string)fromDisk["Data"]["data"]["fileId"], log.ReadToEnd());
+            }
             var fromBytes = JObject.Parse(BrarizaSDK.sendFile("", "P001", "open-filegateway", "bytes.txt", new byte[] { 1, 2, 3 }));
 
             string folder = standIn.NewFolder();
