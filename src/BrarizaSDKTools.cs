@@ -120,6 +120,7 @@ namespace Brariza.Cobp.SDK
             {
                 log.Error("serviceEncry error", e);
                 dataContext.Status = false;
+                return dataContext;
             }
             dataContext.RndmNum = dek;
             dataContext.ReqClipherMsg = reqClipherMsg;
@@ -131,8 +132,7 @@ namespace Brariza.Cobp.SDK
                 dataContext.MACAdr = head.macAdr;
                 dataContext.TxnModDsc = head.txnModDsc;
                 dataContext.ContentType = Constants.CONTENT_JSON;
-                // Status is set from head alone. If encryption failed after the head was built,
-                // Status becomes true again with an empty ReqClipherMsg.
+                // Reached only when the head was built and the request encrypted.
                 dataContext.Status = true;
             }
             else

@@ -247,6 +247,7 @@ namespace Brariza.Cobp.SDK.Tests
             Assert.Equal("A-1", (string)JObject.Parse(service.RespPlainMsg)["Data"]["order"]);
 
             Assert.False(BrarizaSDKTools.serviceDecry(reply, BrarizaSDKTools.serviceEncry("{\"Data\":{}}")).Status);
+            Assert.False(BrarizaSDKTools.serviceEncry("{}").Status);
             Assert.False(BrarizaSDKTools.approveDecry(approveReply, BrarizaSDKTools.approveEncry()).Status);
         }
 
