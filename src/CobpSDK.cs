@@ -226,9 +226,9 @@ namespace Brariza.Cobp.SDK
             {
                 try
                 {
-                    Dictionary<string, string> responseMsg =
-                            JsonConvert.DeserializeObject<Dictionary<string, string>>(approveResp);
-                    string approveRespHead = responseMsg[Constants.TRAN_MESSAGE_HEAD_NAME];
+                    Dictionary<string, object> responseMsg =
+                            JsonConvert.DeserializeObject<Dictionary<string, object>>(approveResp);
+                    string approveRespHead = responseMsg[Constants.TRAN_MESSAGE_HEAD_NAME].ToString();
                     Dictionary<string, string> respHeadMap =
                             JsonConvert.DeserializeObject<Dictionary<string, string>>(approveRespHead);
                     String txnRspCdDsc = respHeadMap[Constants.Txn_Rsp_Cd_Dsc];
@@ -259,17 +259,22 @@ namespace Brariza.Cobp.SDK
                 catch (Exception e)
                 {
                     log.Error(e);
+                    // Starts the head again and builds it as if there were no reply.
+                    result = new StringBuilder("{");
+                    JsonUtil.appendField(result, Constants.Txn_Rsp_Cd_Dsc,
+                            exception.ErrorCode, true);
+                    approveResp = null;
                 }
             }
-            else
+            if (approveResp == null)
             {
                 JsonUtil.appendField(result, Constants.Txn_Rsp_Inf,
                     exception.Message, true);
                 JsonUtil.appendField(result, Constants.Rqs_Jrnl_No, "", true);
                 JsonUtil.appendField(result, Constants.Rsp_Dt,
-            DateTime.Now.ToLongDateString().Replace("-", ""), true);
+            DateTime.Now.ToString("yyyyMMdd"), true);
                 JsonUtil.appendField(result, Constants.Rsp_Tm,
-                DateTime.Now.ToShortTimeString().Replace(":", ""), true);
+                DateTime.Now.ToString("HHmmss"), true);
                 JsonUtil.appendField(result, Constants.Sys_Evt_Trace_Id, "", false);
             }
 
@@ -297,9 +302,9 @@ namespace Brariza.Cobp.SDK
             {
                 try
                 {
-                    Dictionary<string, string> responseMsg =
-                            JsonConvert.DeserializeObject<Dictionary<string, string>>(approveResp);
-                    string approveRespHead = responseMsg[Constants.TRAN_MESSAGE_HEAD_NAME];
+                    Dictionary<string, object> responseMsg =
+                            JsonConvert.DeserializeObject<Dictionary<string, object>>(approveResp);
+                    string approveRespHead = responseMsg[Constants.TRAN_MESSAGE_HEAD_NAME].ToString();
                     Dictionary<string, string> respHeadMap =
                             JsonConvert.DeserializeObject<Dictionary<string, string>>(approveRespHead);
                     String txnRspCdDsc = respHeadMap[Constants.Txn_Rsp_Cd_Dsc];
@@ -319,9 +324,10 @@ namespace Brariza.Cobp.SDK
                     resp.txnRspInf = exception.Message + "@" + sysErrorDesc + "@";
                     resp.sysEvtTraceId = respHeadMap[Constants.Sys_Evt_Trace_Id];
                 }
-                catch (SDKException e)
+                catch (Exception e)
                 {
                     log.Error(e.Message);
+                    resp.txnRspInf = exception.Message;
                 }
             }
             else

@@ -86,6 +86,28 @@ namespace Brariza.Cobp.SDK.Tests
         }
 
         [Fact]
+        public void ErrorReplyCarriesTheBanksAuthenticationAnswer()
+        {
+            var e = new SDKException(SDKEnum.SDK0100011);
+            string refused = "{\"Head\":{\"Txn_Rsp_Cd_Dsc\":\"000000\",\"SYS_RESP_CODE\":\"900001\",\"ERR_DESCRIPTION\":\"签名错误\","
+                + "\"Rqs_Jrnl_No\":\"J1\",\"Rsp_Dt\":\"20261214\",\"Rsp_Tm\":\"120000\",\"Sys_Evt_Trace_Id\":\"T1\"},\"Data\":{}}";
+            var head = JObject.Parse(BuildErrorRespService.buildErrorResp(e, refused))["Head"];
+            Assert.Equal("SDK0100011", (string)head[Constants.Txn_Rsp_Cd_Dsc]);
+            Assert.Equal(e.Message + "@签名错误@", (string)head[Constants.Txn_Rsp_Inf]);
+            Assert.Equal("T1", (string)head[Constants.Sys_Evt_Trace_Id]);
+
+            // A reply without the fields still gives a whole error head.
+            head = JObject.Parse(BuildErrorRespService.buildErrorResp(e, "{\"Head\":{\"Txn_Rsp_Cd_Dsc\":\"000000\"},\"Data\":{}}"))["Head"];
+            Assert.Equal(e.Message, (string)head[Constants.Txn_Rsp_Inf]);
+
+            var bean = new JobTests.TestBean();
+            BuildErrorRespService.buildErrorResp(e, bean, refused);
+            Assert.Equal(e.Message + "@签名错误@", bean.getResp().txnRspInf);
+            BuildErrorRespService.buildErrorResp(e, bean, "not json");
+            Assert.Equal("SDK0100011", bean.getResp().txnRspCdDsc);
+        }
+
+        [Fact]
         public void FileOfAWholeNumberOfBlocksDownloadsWhole()
         {
             string path = standIn.NewFile(2048);

@@ -93,7 +93,7 @@ namespace Brariza.Cobp.SDK.Tests
             Assert.Equal("SDK0100004", e.ErrorCode);
         }
 
-        private class TestBean : AbstractBussinessBean
+        internal class TestBean : AbstractBussinessBean
         {
             private CommonResponse resp = new CommonResponse();
 
