@@ -43,6 +43,8 @@ namespace Brariza.Cobp.SDK
 
         private static KeyStoreFactory instance = null;
 
+        private static readonly Object instanceLock = new Object();
+
         private KeyStoreFactory()
         {
         }
@@ -160,13 +162,16 @@ namespace Brariza.Cobp.SDK
             set { merchantPrivateKey = value; }
         }
         /// <summary>
-        /// Created on the first call.
+        /// Created on the first call; the lock keeps two threads from each creating one.
         /// </summary>
         public static KeyStoreFactory getInstance()
         {
-            if (instance == null)
+            lock (instanceLock)
             {
-                instance = new KeyStoreFactory();
+                if (instance == null)
+                {
+                    instance = new KeyStoreFactory();
+                }
             }
             return instance;
 
