@@ -45,7 +45,7 @@ namespace Brariza.Cobp.SDK
         {
             urlStr = ConfigFile.FILE_SERVER_URL + "/" + urlStr;
             // Returns both status and respValue so the caller can check the outcome.
-            Dictionary<string, object> resp = sendRequest(urlStr, reqJson, head, -1, -1);
+            Dictionary<string, object> resp = sendRequest(urlStr, reqJson, head, 0, reqJson.Length);
             return resp;
         }      
         
@@ -133,7 +133,7 @@ namespace Brariza.Cobp.SDK
                 
                 reqStream = request.GetRequestStream();
                 
-                reqStream.Write(reqBytes, 0, (reqBytes.Length)); //发送请求数据
+                reqStream.Write(reqBytes, off, len); //发送请求数据
                 
                 request.Timeout = 50000;
                 

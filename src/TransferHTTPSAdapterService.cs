@@ -52,7 +52,7 @@ namespace Brariza.Cobp.SDK
             urlStr = string.Format("{0}/{1}", ConfigFile.FILE_SERVER_URL, urlStr);
             // The dictionary always holds "status" and "respValue"; respValue is null if the call
             // failed with an exception.
-            return sendRequest(urlStr, reqJson, head, -1, -1);
+            return sendRequest(urlStr, reqJson, head, 0, reqJson.Length);
         }
 
         /// <summary>
@@ -161,8 +161,8 @@ namespace Brariza.Cobp.SDK
 
                 //获取请求输出流  
                 reqestStream = request.GetRequestStream();
-                // The whole array is written; a null reqBytes throws here and is caught below.
-                reqestStream.Write(reqBytes, 0, reqBytes.Length);
+                // Only len bytes from off are written; a null reqBytes throws here and is caught below.
+                reqestStream.Write(reqBytes, off, len);
                 // Set after GetRequestStream, so the 50 s limit applies to GetResponse; the stream
                 // was opened under the default timeout.
                 request.Timeout = 50000;

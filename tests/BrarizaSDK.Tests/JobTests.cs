@@ -163,17 +163,19 @@ namespace Brariza.Cobp.SDK.Tests
             Assert.Equal((string)result["Data"][Constants.File_ID], (string)JObject.Parse(again)["Data"][Constants.File_ID]);
         }
 
-        [Fact]
-        public void UploadResumesAfterTheBlocksAlreadySent()
+        /// <summary>
+        /// Asks the file server for a new upload of path the way a caller of BrarizaSDKTools does, and gives the
+        /// head and file information that block uploads take.
+        /// </summary>
+        internal static TransferRequestHead RequestUpload(string path, out FileInformation file, out JObject data)
         {
-            string path = standIn.NewFile(6000);
-            FileInformation file = FileUtil.getFileInformation(path);
+            file = FileUtil.getFileInformation(path);
             BrarizaSDK.validateAndGenerateToken(0, null);
             string request = "{\"Head\":{},\"Data\":{\"File_Name\":\"" + file.FileName + "\",\"File_Type\":\"" + file.FileType
                 + "\",\"File_MD5\":\"" + file.FileMD5 + "\",\"File_Size\":\"" + file.FileSize + "\"}}";
             DataContext context = BrarizaSDKTools.serviceEncry(request);
             string reply = StandIn.Post(ConfigFile.FILE_SERVER_URL + "/fileinfo/reqUpLoad", context.ReqClipherMsg, context);
-            var data = (JObject)JObject.Parse(BrarizaSDKTools.serviceDecry(reply, context).RespPlainMsg)["Data"];
+            data = (JObject)JObject.Parse(BrarizaSDKTools.serviceDecry(reply, context).RespPlainMsg)["Data"];
             Assert.Equal("00", (string)data[Constants.File_Option]);
 
             TransferRequestHead head = PackHeadService.packUploadReqHeadByJson("FileTransfer", "{}", context.APPToken);
@@ -183,13 +185,34 @@ namespace Brariza.Cobp.SDK.Tests
             file.BlockSize = int.Parse(head.BlockSize);
             file.RandomKey = context.RndmNum;
             file.CntrKey = context.CntrKey;
+            return head;
+        }
+
+        /// <summary>Sends blocks 1 and 2, then block 3 as a slice of a larger buffer, then lets upload send the rest.</summary>
+        private void ResumeUpload()
+        {
+            string path = standIn.NewFile(6000);
+            TransferRequestHead head = RequestUpload(path, out FileInformation file, out JObject data);
             TransferBlockService.uploadSpecificBlock("fileinfo/fileUpLoad", file, head, new Queue<int>(new[] { 1, 2 }));
+
+            byte[] block = AESUtil.AesEncryptSec(File.ReadAllBytes(path).Skip(2 * file.BlockSize).Take(file.BlockSize).ToArray(), file.RandomKey);
+            byte[] buffer = new byte[block.Length + 32];
+            Buffer.BlockCopy(block, 0, buffer, 16, block.Length);
+            head.BLOCKINDEX = 3;
+            byte[] reply = TransferBlockAdapterService.upload("fileinfo/fileUpLoad", head, buffer, 16, block.Length);
+            Assert.Contains(Constants.BUSSNIESS_SUCC_CODE, (string)CommonSecurityService.decryServiceForFile(reply, file.RandomKey, file.CntrKey)["respValue"]);
 
             var result = JObject.Parse(BrarizaSDK.upload(path));
             Assert.Equal(Constants.BUSSNIESS_SUCC_CODE, (string)result["Head"][Constants.Txn_Rsp_Cd_Dsc]);
             Assert.Equal(head.FileID, (string)result["Data"][Constants.File_ID]);
             Assert.Equal((string)data[Constants.Auth_Code], (string)result["Data"][Constants.Auth_Code]);
             Assert.Equal("01", Option(BrarizaSDK.upload(path)));
+        }
+
+        [Fact]
+        public void UploadResumesAfterTheBlocksAlreadySent()
+        {
+            ResumeUpload();
         }
 
         [Fact]
@@ -268,6 +291,7 @@ namespace Brariza.Cobp.SDK.Tests
                 var result = JObject.Parse(BrarizaSDK.download((string)uploaded[Constants.File_ID], (string)uploaded[Constants.Auth_Code], folder));
                 Assert.Equal(Constants.BUSSNIESS_SUCC_CODE, (string)result["Head"][Constants.Txn_Rsp_Cd_Dsc]);
                 Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(Path.Combine(folder, Path.GetFileName(path))));
+                ResumeUpload();
             }
             finally
             {
