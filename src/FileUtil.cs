@@ -103,6 +103,8 @@ namespace Brariza.Cobp.SDK
             catch (Exception e)
             {
                 log.Error(e);
+                r.Close();
+                fs.Close();
                 return "";
             }
             r.Close();
@@ -140,7 +142,7 @@ namespace Brariza.Cobp.SDK
             StringBuilder sb = new StringBuilder();
             try
             {
-                FileStream fileStream = new FileStream(fileName, FileMode.Open);
+                FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
                 MD5 md5 = new MD5CryptoServiceProvider();
                 byte[] hashValue = md5.ComputeHash(fileStream);
 
@@ -190,6 +192,7 @@ namespace Brariza.Cobp.SDK
                     catch (Exception e)
                     {
                         Console.WriteLine(e.Message);
+                        return false;
                     }
                     finally
                     {

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using Brariza.Jalneno.SDK;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -116,6 +118,38 @@ namespace Brariza.Cobp.SDK.Tests
             var result = JObject.Parse(BrarizaSDK.download((string)uploaded[Constants.File_ID], (string)uploaded[Constants.Auth_Code], folder));
             Assert.Equal(Constants.BUSSNIESS_SUCC_CODE, (string)result["Head"][Constants.Txn_Rsp_Cd_Dsc]);
             Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(Path.Combine(folder, Path.GetFileName(path))));
+
+            // A block that can't be read fails the merge.
+            string blocks = standIn.NewFolder();
+            Directory.CreateDirectory(blocks);
+            File.WriteAllBytes(Path.Combine(blocks, "1"), new byte[] { 1 });
+            Assert.False(FileUtil.saveMergeFile(new List<string> { Path.Combine(blocks, "1"), Path.Combine(blocks, "2") }, Path.Combine(blocks, "merged")));
+        }
+
+        private static string FailedBlocks(string result)
+        {
+            var reply = JObject.Parse(result);
+            return (string)reply["Head"][Constants.Txn_Rsp_Cd_Dsc] + " " + (string)reply["Data"][Constants.Failed_Block_List];
+        }
+
+        [Fact]
+        public void BlockUploadReportsEveryBlockThatFailed()
+        {
+            string path = standIn.NewFile(6000);
+            TransferRequestHead head = JobTests.RequestUpload(path, out FileInformation file, out JObject data);
+            string token = head.appToken, session = head.SessionID;
+
+            head.appToken = "expired";
+            Assert.Equal("SDK0100055 [4,5]", FailedBlocks(TransferBlockService.uploadSpecificBlock("fileinfo/fileUpLoad", file, head, new Queue<int>(new[] { 4, 5 }))));
+            head.appToken = token;
+            head.SessionID = "gone";
+            Assert.Equal("SDK0100055 [4,5]", FailedBlocks(TransferBlockService.uploadSpecificBlock("fileinfo/fileUpLoad", file, head, new Queue<int>(new[] { 4, 5 }))));
+            head.SessionID = session;
+            Assert.Equal(Constants.BUSSNIESS_SUCC_CODE + " []", FailedBlocks(TransferBlockService.uploadSpecificBlock("fileinfo/fileUpLoad", file, head, new Queue<int>())));
+
+            file.FilePath = path + ".absent";
+            Assert.Equal("SDK0100007 []", FailedBlocks(TransferBlockService.uploadSpecificBlock("fileinfo/fileUpLoad", file, head, new Queue<int>(new[] { 1 }))));
+            Assert.Equal("SDK0100007 []", FailedBlocks(TransferBlockService.uploadBlock("fileinfo/fileUpLoad", file, head)));
         }
     }
 }

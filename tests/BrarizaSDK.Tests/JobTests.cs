@@ -153,7 +153,12 @@ namespace Brariza.Cobp.SDK.Tests
         public void UploadInBlocksThenFindsTheFileThere()
         {
             string path = standIn.NewFile(3000);
-            var result = JObject.Parse(BrarizaSDK.upload(path));
+            JObject result;
+            // Another reader holds the file open; the upload only reads it.
+            using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                result = JObject.Parse(BrarizaSDK.upload(path));
+            }
             Assert.Equal(Constants.BUSSNIESS_SUCC_CODE, (string)result["Head"][Constants.Txn_Rsp_Cd_Dsc]);
             Assert.NotEmpty((string)result["Data"][Constants.File_ID]);
             Assert.NotEmpty((string)result["Data"][Constants.Auth_Code]);

@@ -297,7 +297,7 @@ namespace Brariza.Jalneno.SDK
                 }
                 head.BlOCKNUMS = blockNum;
 
-                using (System.IO.FileStream fs = new System.IO.FileStream(fileInfo.FilePath, System.IO.FileMode.Open))
+                using (System.IO.FileStream fs = new System.IO.FileStream(fileInfo.FilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     // The last read may be shorter than the buffer, so only len bytes are copied
                     // and encrypted.
@@ -361,13 +361,18 @@ namespace Brariza.Jalneno.SDK
             {
                 log.Info("待上传文件不存在");
                 log.Info(new SDKException(SDKEnum.SDK0100007));
+                return generateTransferJson(fileInfo, SDKExceptionEnums.GetEnumDescription(SDKEnum.SDK0100007), "SDK0100007", null, traceId, authCode);
             }
             // 重传失败的分片
             if (uploadQueue.ToArray().Length > 0 && count <= faultnum)
             {
-                // The retry result is discarded. The outcome below depends only on count from the
-                // first pass.
-                uploadSpecificBlock(strUrl, fileInfo, head, uploadQueue);
+                // When every failed block was one that threw, and so was sent again, the retry's
+                // result is the upload's. Blocks the server rejected still fail the upload below.
+                String retryResult = uploadSpecificBlock(strUrl, fileInfo, head, uploadQueue);
+                if (eqFaultFailpQueue.Count == 0)
+                {
+                    return retryResult;
+                }
             }
             // 出现重传失败或者排队后继续失败分片
             if (count > 0 && count <= faultnum)
@@ -423,10 +428,9 @@ namespace Brariza.Jalneno.SDK
                     byte[] b = new byte[fileInfo.BlockSize];
                     // BlOCKNUMS holds the number of blocks in this batch, not the file's total.
                     head.BlOCKNUMS = uploadQueue.ToArray().Length;
-                    // An empty queue makes Dequeue throw InvalidOperationException. The catch
-                    // below counts that as one failure.
-                    int index = uploadQueue.Dequeue();
-                    using (System.IO.FileStream fs = new System.IO.FileStream(fileInfo.FilePath, System.IO.FileMode.Open))
+                    // An empty queue leaves index at 0, which no chunk matches, so nothing is sent.
+                    int index = uploadQueue.Count > 0 ? uploadQueue.Dequeue() : 0;
+                    using (System.IO.FileStream fs = new System.IO.FileStream(fileInfo.FilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                     {
                         // The whole file is read in order, and indexer numbers each chunk from 1.
                         // Only a chunk whose number equals the current queued index is sent.
@@ -442,37 +446,47 @@ namespace Brariza.Jalneno.SDK
                             Buffer.BlockCopy(b, 0, newByte, 0, len);
                             if (index == indexer)
                             {
-                                head.BLOCKINDEX = indexer;
-                                // Unlike uploadBlock, the head's BlockSize is left as the caller
-                                // set it.
-                                newByte = AESUtil.AesEncryptSec(newByte, randomKey);
-                                head.SliceEncMD5 = FileUtil.getMd5Array(newByte);
-                                byte[] rb = TransferBlockAdapterService.upload(strUrl, head, newByte, 0, newByte.Length);
+                                try
+                                {
+                                    head.BLOCKINDEX = indexer;
+                                    // Unlike uploadBlock, the head's BlockSize is left as the caller
+                                    // set it.
+                                    newByte = AESUtil.AesEncryptSec(newByte, randomKey);
+                                    head.SliceEncMD5 = FileUtil.getMd5Array(newByte);
+                                    byte[] rb = TransferBlockAdapterService.upload(strUrl, head, newByte, 0, newByte.Length);
 
-                                // 解密服务器响应内容,响应内容必须解密后才能解析
-                                Dictionary<String, Object> retMap = (Dictionary<String, Object>)CommonSecurityService.decryServiceForFile(rb, randomKey, cntrKey);
-                                String respJson = retMap["respValue"].ToString();
-                                Dictionary<String, Dictionary<String, object>> resdMap = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(respJson);
-                                Dictionary<String, Object> respHead = resdMap[Constants.TRAN_MESSAGE_HEAD_NAME];
-                                //开通限制，则退出
-                                if (respHead[Constants.Txn_Rsp_Cd_Dsc].Equals(Constants.OVER_LITMITATION))
-                                {
-                                    // An over-limit code ends the run and returns the server's raw
-                                    // JSON.
-                                    return respJson;
+                                    // 解密服务器响应内容,响应内容必须解密后才能解析
+                                    Dictionary<String, Object> retMap = (Dictionary<String, Object>)CommonSecurityService.decryServiceForFile(rb, randomKey, cntrKey);
+                                    String respJson = retMap["respValue"].ToString();
+                                    Dictionary<String, Dictionary<String, object>> resdMap = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(respJson);
+                                    Dictionary<String, Object> respHead = resdMap[Constants.TRAN_MESSAGE_HEAD_NAME];
+                                    //开通限制，则退出
+                                    if (respHead[Constants.Txn_Rsp_Cd_Dsc].Equals(Constants.OVER_LITMITATION))
+                                    {
+                                        // An over-limit code ends the run and returns the server's raw
+                                        // JSON.
+                                        return respJson;
+                                    }
+                                    if (!respHead[Constants.Txn_Rsp_Cd_Dsc].Equals(Constants.BUSSNIESS_SUCC_CODE)
+                                            && !respHead[Constants.Txn_Rsp_Cd_Dsc].Equals(Constants.SUCC_CODE))
+                                    {
+                                        // 记录下上传失败的分片
+                                        faultFeedBackBlockIndex.Add(indexer);
+                                        // 记录下单次失败分片总数
+                                        log.Info(string.Format("流水号[" + respHead[Constants.Sys_Evt_Trace_Id] + "] 当前文件分片上传失败，" + "错误码" + respHead[Constants.Txn_Rsp_Cd_Dsc] + respHead[Constants.Txn_Rsp_Inf]));
+                                        count += 1;
+                                    }
+                                    else
+                                    {
+                                        log.Info(string.Format("文件分片上传成功,分片ID[" + index + "]"));
+                                    }
                                 }
-                                if (!respHead[Constants.Txn_Rsp_Cd_Dsc].Equals(Constants.BUSSNIESS_SUCC_CODE)
-                                        && !respHead[Constants.Txn_Rsp_Cd_Dsc].Equals(Constants.SUCC_CODE))
+                                catch (Exception e)
                                 {
-                                    // 记录下上传失败的分片
-                                    faultFeedBackBlockIndex.Add(indexer);
-                                    // 记录下单次失败分片总数
-                                    log.Info(string.Format("流水号[" + respHead[Constants.Sys_Evt_Trace_Id] + "] 当前文件分片上传失败，" + "错误码" + respHead[Constants.Txn_Rsp_Cd_Dsc] + respHead[Constants.Txn_Rsp_Inf]));
+                                    log.Error("断点续传分片失败", e);
                                     count += 1;
-                                }
-                                else
-                                {
-                                    log.Info(string.Format("文件分片上传成功,分片ID[" + index + "]"));
+                                    // 记录下上传失败的分片
+                                    failedBlockIndex.Add(indexer);
                                 }
                                 // After the last index is dequeued, index stays put while indexer
                                 // moves past it, so no later chunk matches.
@@ -496,13 +510,15 @@ namespace Brariza.Jalneno.SDK
             else
             {
                 log.Info("待上传/下载的文件不存在", new SDKException(SDKEnum.SDK0100007));
+                return generateTransferJson(fileInfo, SDKExceptionEnums.GetEnumDescription(SDKEnum.SDK0100007), "SDK0100007", null, traceId, authCode);
             }
 
-            // Within the tolerance, the list carries blocks that threw. Beyond it, the list
-            // carries blocks the server rejected.
+            // Within the tolerance, the list carries every failed block, those that threw and those
+            // the server rejected. Beyond it, the list carries blocks the server rejected.
             if (count > 0 && count <= faultnum)
             {
                 // 生成重传报文
+                failedBlockIndex.AddRange(faultFeedBackBlockIndex);
                 string transferResult = generateTransferJson(fileInfo, "文件上传失败", "SDK0100055", failedBlockIndex, traceId, authCode);
                 return transferResult;
             }
