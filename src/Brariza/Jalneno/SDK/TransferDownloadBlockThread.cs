@@ -111,12 +111,13 @@ namespace Brariza.Jalneno.SDK
             byte[] body = new byte[0];
             try
             {
-                // When encryption fails, body stays empty and the request is still sent.
+                // When encryption fails, no request is sent and the block counts as failed.
                 body = CommonSecurityService.encryService(transferStr, randomKey, cntrKey, syncKey);
             }
             catch (SDKException e)
             {
                 log.Error(e);
+                return new byte[0];
             }
             byte[] ret = new byte[0];
 
