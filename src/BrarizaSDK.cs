@@ -739,13 +739,14 @@ namespace Brariza.Cobp.SDK
 
             Dictionary<String, String> returnMap = null;
 
-            // sendTransfer never returns null; on failure it returns an empty map, so the
-            // respValue lookup below throws KeyNotFoundException.
+            // sendTransfer returns null when the request fails; the answer is then empty, as for an
+            // empty argument.
             returnMap = sendTransfer("", "", "reqUpLoad", reqJSON);
 
             if (returnMap == null)
             {
                 log.Error(new SDKException(SDKEnum.SDK0000053));
+                return "";
             }
 
             String reqResp = returnMap["respValue"];
@@ -837,6 +838,7 @@ namespace Brariza.Cobp.SDK
             if (returnMap == null)
             {
                 log.Error(new SDKException(SDKEnum.SDK0000053));
+                return "";
             }
 
             String reqResp = returnMap["respValue"];
@@ -949,6 +951,7 @@ namespace Brariza.Cobp.SDK
             catch (Exception e)
             {
                 log.Error("请求上传/下载失败", e);
+                return null;
             }
             return tranResp;
         }

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Text;
+using Newtonsoft.Json;
 
 namespace Brariza.Cobp.SDK
 {
@@ -9,9 +10,9 @@ namespace Brariza.Cobp.SDK
         {
             json.Append("\"");
             json.Append(fieldName);
-            json.Append("\":\"");
-            json.Append(value);
-            json.Append("\"");
+            json.Append("\":");
+            // Quoted and escaped, so a quote or backslash in the value stays inside the string.
+            json.Append(JsonConvert.ToString(value ?? ""));
             if (hasNext)
             {
                 json.Append(",");

@@ -152,7 +152,9 @@ namespace Brariza.Cobp.SDK.Tests
         [Fact]
         public void UploadInBlocksThenFindsTheFileThere()
         {
-            string path = standIn.NewFile(3000);
+            // A quote in the file's name goes into the request's JSON.
+            string path = Path.Combine(standIn.Folder, "report \"final\".bin");
+            File.Move(standIn.NewFile(3000), path);
             JObject result;
             // Another reader holds the file open; the upload only reads it.
             using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
