@@ -428,13 +428,14 @@ namespace Brariza.Cobp.SDK
 
         /// <summary>
         /// The reply is written to disk only when RetCode is "0000" and dirPath is not null; in
-        /// every other case the parsed response is returned as is.
+        /// every other case the parsed response is returned as is, and an empty reply gives an
+        /// empty response.
         /// </summary>
         public static FileDownloadResponse handleFileDowloadRes(String fileId, String dirPath, String res)
         {
             FileDownloadHeadAndData headAndData = JsonConvert.DeserializeObject<FileDownloadHeadAndData>(res);
 
-            FileDownloadResponse response = headAndData.Data;
+            FileDownloadResponse response = headAndData == null ? new FileDownloadResponse() : headAndData.Data;
             FileDownloadResponseBody body = response.Data;
             if (!"0000".Equals(response.RetCode))
             {

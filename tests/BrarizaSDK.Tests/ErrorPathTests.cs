@@ -59,6 +59,8 @@ namespace Brariza.Cobp.SDK.Tests
             Assert.False(File.Exists(Path.Combine(standIn.Folder, "escaped.txt")));
 
             Assert.Equal("1001", BrarizaSDK.handleFileDowloadRes("id", folder, DownloadReply("1001", "kept.txt")).RetCode);
+            // send answers "" when the call failed without an SDKException.
+            Assert.Null(BrarizaSDK.handleFileDowloadRes("id", folder, "").RetCode);
             Assert.Empty(Directory.GetFiles(folder));
         }
 
