@@ -140,14 +140,15 @@ namespace Brariza.Cobp.SDK
                 Dictionary<String, String> requestHead = JsonConvert.DeserializeObject<Dictionary<String, String>>(requestHeadObj);
                 if (requestHead != null)
                 {
-                    head.apiVNo = requestHead["API_VNo"];
-                    head.mrchID = requestHead["Mrch_ID"];
-                    head.rcvPrtAccNo = requestHead["RcvPrt_AccNo"];
-                    head.pdVNo = requestHead["PD_VNo"];
-                    head.pyrAccNo = requestHead["Pyr_AccNo"];
-                    head.rcvPyAmt = requestHead["RcvPy_Amt"];
-                    head.rqsJrnlNo = requestHead["Rqs_Jrnl_No"];
-                    head.SliceID = requestHead["Slice_ID"];
+                    // A field the head leaves out stays null.
+                    head.apiVNo = requestHead.ContainsKey("API_VNo") ? requestHead["API_VNo"] : null;
+                    head.mrchID = requestHead.ContainsKey("Mrch_ID") ? requestHead["Mrch_ID"] : null;
+                    head.rcvPrtAccNo = requestHead.ContainsKey("RcvPrt_AccNo") ? requestHead["RcvPrt_AccNo"] : null;
+                    head.pdVNo = requestHead.ContainsKey("PD_VNo") ? requestHead["PD_VNo"] : null;
+                    head.pyrAccNo = requestHead.ContainsKey("Pyr_AccNo") ? requestHead["Pyr_AccNo"] : null;
+                    head.rcvPyAmt = requestHead.ContainsKey("RcvPy_Amt") ? requestHead["RcvPy_Amt"] : null;
+                    head.rqsJrnlNo = requestHead.ContainsKey("Rqs_Jrnl_No") ? requestHead["Rqs_Jrnl_No"] : null;
+                    head.SliceID = requestHead.ContainsKey("Slice_ID") ? requestHead["Slice_ID"] : null;
                 }
             }
 

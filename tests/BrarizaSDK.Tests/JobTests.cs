@@ -185,7 +185,9 @@ namespace Brariza.Cobp.SDK.Tests
             data = (JObject)JObject.Parse(BrarizaSDKTools.serviceDecry(reply, context).RespPlainMsg)["Data"];
             Assert.Equal("00", (string)data[Constants.File_Option]);
 
-            TransferRequestHead head = PackHeadService.packUploadReqHeadByJson("FileTransfer", "{}", context.APPToken);
+            // A head that gives only some of its fields.
+            TransferRequestHead head = PackHeadService.packUploadReqHeadByJson("FileTransfer", "{\"Head\":{\"Mrch_ID\":\"M1\"}}", context.APPToken);
+            Assert.Equal("M1", head.mrchID);
             head.FileID = (string)data[Constants.File_ID];
             head.SessionID = (string)data[Constants.Session_Id];
             head.BlockSize = (string)data[Constants.Block_Size];
