@@ -45,12 +45,14 @@ namespace Brariza.Cobp.SDK
             : base(message)
         {
             ErrorCode = errorCode;
+            Message = message;
         }
 
         public SDKException(String errorCode, String message, Exception innerException)
             : base(message, innerException)
         {
             ErrorCode = errorCode;
+            Message = message;
         }
 
         public SDKException(String errorCode, SerializationInfo info, StreamingContext context)
