@@ -677,10 +677,8 @@ namespace Brariza.Cobp.SDK
             head.ipAdr = LocalAddressUtil.GetLocalIP();
             head.txnModDsc = Brariza.Cobp.SDK.VersionFlag.TXN_MODDSC;
             head.sdkVNo = Brariza.Cobp.SDK.VersionFlag.VERSION;
-            // Date and time use the local culture's short-date and long-time formats with
-            // separators removed, so the output depends on the machine's culture settings.
-            head.rqsDt = DateTime.Now.ToShortDateString().Replace("-", "");
-            head.rqsTm = DateTime.Now.ToLongTimeString().Replace(":", "");
+            head.rqsDt = DateTime.Now.ToString("yyyyMMdd");
+            head.rqsTm = DateTime.Now.ToString("HHmmss");
             return head;
         }
 

@@ -14,8 +14,8 @@ namespace Brariza.Cobp.SDK
             try
             {
                 MacAddress = "";
-                ManagementClass mc = new ManagementClass("Win32_NetworkAdapterConfiguration");
-                ManagementObjectCollection moc2 = mc.GetInstances();
+                using (ManagementClass mc = new ManagementClass("Win32_NetworkAdapterConfiguration"))
+                using (ManagementObjectCollection moc2 = mc.GetInstances())
                 foreach (ManagementObject mo in moc2)
                 {
                     if ((bool)mo["IPEnabled"] == true)
@@ -54,9 +54,9 @@ namespace Brariza.Cobp.SDK
                 }
                 return "";
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                return ex.Message;
+                return "";
             }
         }
     }

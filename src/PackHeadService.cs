@@ -39,7 +39,7 @@ namespace Brariza.Cobp.SDK
             if (token == null)
             {
                 Dictionary<string, string> dicMap = KeyStoreFactory.getInstance().DicMap;
-                head.appToken = dicMap == null ? null : dicMap["token"];
+                head.appToken = dicMap == null || !dicMap.ContainsKey("token") ? null : dicMap["token"];
 
             }
             else
@@ -111,7 +111,8 @@ namespace Brariza.Cobp.SDK
             head.rndmNum = StrUtil.CreateRandCdkeys(16);
             head.appToken = token;
 
-            head.macAdr = LocalAddressUtil.GetNetworkAdpaterID();
+            // A MAC address given in the head is kept.
+            head.macAdr = head.macAdr ?? LocalAddressUtil.GetNetworkAdpaterID();
             head.ipAdr = LocalAddressUtil.GetLocalIP();
             head.txnModDsc = VersionFlag.TXN_MODDSC;
             head.sdkVNo = VersionFlag.VERSION;
