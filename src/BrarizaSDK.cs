@@ -716,6 +716,11 @@ namespace Brariza.Cobp.SDK
                 return "";
             }
             FileInformation fileInfo = FileUtil.getFileInformation(filePath);
+            // getFileInformation has logged a missing file.
+            if (fileInfo == null)
+            {
+                return "";
+            }
 
             /* 组Body数据 */
             StringBuilder exitsMessage = new StringBuilder("{");

@@ -213,10 +213,13 @@ namespace Brariza.Cobp.SDK
                 }
             }
 
-            //时间戳文件夹删除
-            int lastIndex = childPathList[0].LastIndexOf("/");
-            String folder = childPathList[0].Substring(0, lastIndex);
-            Directory.Delete(folder, true);
+            //时间戳文件夹删除；没有分块（空文件）时没有文件夹
+            if (childNum > 0)
+            {
+                int lastIndex = childPathList[0].LastIndexOf("/");
+                String folder = childPathList[0].Substring(0, lastIndex);
+                Directory.Delete(folder, true);
+            }
 
             return true;
         }

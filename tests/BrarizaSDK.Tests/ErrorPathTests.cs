@@ -68,6 +68,7 @@ namespace Brariza.Cobp.SDK.Tests
         public void BlockTransferWithAnEmptyArgumentAnswersEmpty()
         {
             Assert.Equal("", BrarizaSDK.upload(""));
+            Assert.Equal("", BrarizaSDK.upload(Path.Combine(standIn.Folder, "absent.bin")));
             Assert.Equal("", BrarizaSDK.download("", "password", standIn.NewFolder()));
             Assert.Equal("", BrarizaSDK.download("fileId", "", standIn.NewFolder()));
         }
@@ -126,6 +127,9 @@ namespace Brariza.Cobp.SDK.Tests
             Directory.CreateDirectory(blocks);
             File.WriteAllBytes(Path.Combine(blocks, "1"), new byte[] { 1 });
             Assert.False(FileUtil.saveMergeFile(new List<string> { Path.Combine(blocks, "1"), Path.Combine(blocks, "2") }, Path.Combine(blocks, "merged")));
+            // An empty file comes in no blocks.
+            Assert.True(FileUtil.saveMergeFile(new List<string>(), Path.Combine(blocks, "empty")));
+            Assert.Empty(File.ReadAllBytes(Path.Combine(blocks, "empty")));
         }
 
         private static string FailedBlocks(string result)
@@ -135,7 +139,7 @@ namespace Brariza.Cobp.SDK.Tests
         }
 
         [Fact]
-        public void BlockUploadReportsEveryBlockThatFailed()
+        public void BlockTransferReportsEveryBlockThatFailed()
         {
             string path = standIn.NewFile(6000);
             TransferRequestHead head = JobTests.RequestUpload(path, out FileInformation file, out JObject data);
@@ -152,6 +156,15 @@ namespace Brariza.Cobp.SDK.Tests
             file.FilePath = path + ".absent";
             Assert.Equal("SDK0100007 []", FailedBlocks(TransferBlockService.uploadSpecificBlock("fileinfo/fileUpLoad", file, head, new Queue<int>(new[] { 1 }))));
             Assert.Equal("SDK0100007 []", FailedBlocks(TransferBlockService.uploadBlock("fileinfo/fileUpLoad", file, head)));
+
+            // The file server refuses every block of a download whose session is gone.
+            var keys = KeyStoreFactory.getInstance().DicMap;
+            var download = new FileInformation(standIn.NewFolder(), "gone.bin", "", file.FileMD5, 2500)
+            {
+                BlockSize = 1024, RandomKey = StrUtil.CreateRandCdkeys(16), CntrKey = keys["cntrKey"], SyncKey = keys["syncKey"],
+                FileId = head.FileID, CurrentSessionId = "gone", Token = keys["token"],
+            };
+            Assert.Equal(Constants.DOWNLOAD_ERROR_CODE + " [1,2,3]", FailedBlocks(TransferBlockService.download("fileinfo/fileDownLoad", download.FilePath, Constants.UNDEFINED_FILE_NAME, download)));
         }
     }
 }

@@ -143,9 +143,11 @@ namespace Brariza.Jalneno.SDK
                     throw new SDKException(SDKEnum.SDK0100055);
                 }
             }
-            catch (SDKException e)
+            catch (Exception e)
             {
+                // Also an error reply that came with no body, which leaves ret null.
                 log.Error(e);
+                ret = new byte[0];
             }
             //文件分片的日志打印
             log.Info(string.Format($"[文件分片:{blockIndex}] 收到加密分片,大小为[{ret.Length}] Byte"));
