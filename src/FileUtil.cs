@@ -1,7 +1,6 @@
 using log4net;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
@@ -37,9 +36,8 @@ namespace Brariza.Cobp.SDK
             FileInfo fileInfo = new FileInfo(filePath);
             if (fileInfo != null && fileInfo.Exists)
             {
-                FileVersionInfo myFileVersion = FileVersionInfo.GetVersionInfo(filePath);
                 string fileName = Path.GetFileName(filePath);
-                long fileLength = new FileInfo(filePath).Length;
+                long fileLength = fileInfo.Length;
                 string fileType = getFileType(filePath);
                 string md5 = getFileMD5(filePath);
 
@@ -68,14 +66,14 @@ namespace Brariza.Cobp.SDK
                 if (!File.Exists(path))
                 {
                     //创建文件夹
-                    string Folder = System.IO.Path.Combine(path, fileID);
-                    if (!System.IO.Directory.Exists(Folder))
+                    string folder = Path.Combine(path, fileID);
+                    if (!Directory.Exists(folder))
                     {
-                        System.IO.Directory.CreateDirectory(Folder);
+                        Directory.CreateDirectory(folder);
                     }
-                    string filePath = System.IO.Path.Combine(Folder, blockIndex.ToString());
+                    string filePath = Path.Combine(folder, blockIndex.ToString());
 
-                    System.IO.File.WriteAllBytes(filePath, content);
+                    File.WriteAllBytes(filePath, content);
 
                 }
             }
@@ -174,7 +172,7 @@ namespace Brariza.Cobp.SDK
             }
 
             int b;
-            int childNum = childPathList.ToArray().Length;
+            int childNum = childPathList.Count;
             FileStream[] fileStream = new FileStream[childNum];
 
             using (FileStream openfile = new FileStream(filePath, FileMode.Create))

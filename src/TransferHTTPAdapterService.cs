@@ -1,6 +1,7 @@
 using log4net;
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -45,8 +46,7 @@ namespace Brariza.Cobp.SDK
         {
             urlStr = ConfigFile.FILE_SERVER_URL + "/" + urlStr;
             // Returns both status and respValue so the caller can check the outcome.
-            Dictionary<string, object> resp = sendRequest(urlStr, reqJson, head, 0, reqJson.Length);
-            return resp;
+            return sendRequest(urlStr, reqJson, head, 0, reqJson.Length);
         }      
         
         
@@ -92,7 +92,7 @@ namespace Brariza.Cobp.SDK
                                                             BindingFlags.Instance | BindingFlags.NonPublic);
             if (property != null)
             {
-                var collection = property.GetValue(header, null) as System.Collections.Specialized.NameValueCollection;
+                var collection = property.GetValue(header, null) as NameValueCollection;
                 // Assigning through the indexer replaces any earlier value for the same name
                 // rather than appending.
                 collection[name] = value;
@@ -151,9 +151,9 @@ namespace Brariza.Cobp.SDK
                     do
                     {
                         byte[] buf = new byte[1024];
-                        readbytes = stream.Read(buf, 0, 1024);
+                        readbytes = stream.Read(buf, 0, buf.Length);
                         ms.Write(buf, 0, readbytes);
-                    } while (stream.CanRead == true && readbytes > 0);
+                    } while (stream.CanRead && readbytes > 0);
                     respByte = ms.ToArray();
                 }
             }

@@ -29,14 +29,13 @@ namespace Brariza.Cobp.SDK
         {
             //拼接文件服务URL
             urlStr = ConfigFile.FILE_SERVER_URL + "/" + urlStr;
-            Dictionary<string, Object> upload_Dict = sendRequest(urlStr, b, head, off, len);
             //读取返回体
-            Object rs = upload_Dict["respValue"];
+            byte[] respValue = (byte[])sendRequest(urlStr, b, head, off, len)["respValue"];
             //返回信息以byte[]方式给客户度
-            log.Info(string.Format("当前上传总体进度=" + head.BLOCKINDEX + "/" + head.BlOCKNUMS));
+            log.Info("当前上传总体进度=" + head.BLOCKINDEX + "/" + head.BlOCKNUMS);
             // respValue is null when sendRequest caught an exception; otherwise the body is
             // returned whatever the status entry says.
-            return (byte[])rs;
+            return respValue;
         }
 
         /// <summary>
@@ -144,7 +143,7 @@ namespace Brariza.Cobp.SDK
             try
             {
                 //发送请求
-                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(RemoteCertificateValidationCallback);//注册服务器证书验证回调
+                ServicePointManager.ServerCertificateValidationCallback = RemoteCertificateValidationCallback;//注册服务器证书验证回调
                 // This and the callback above are process-wide settings, rewritten on every call
                 // and applying to all requests in the application domain.
                 ServicePointManager.DefaultConnectionLimit = 50;
@@ -177,7 +176,7 @@ namespace Brariza.Cobp.SDK
                         {
                             byte[] cache = new byte[1024];
                             // A final Read of 0 writes nothing and ends the loop.
-                            length = responseStream.Read(cache, 0, 1024);
+                            length = responseStream.Read(cache, 0, cache.Length);
                             memoryStream.Write(cache, 0, length);
                         } while (responseStream.CanRead && length > 0);
                         //转换格式
@@ -187,8 +186,7 @@ namespace Brariza.Cobp.SDK
                 {
                     // This compares the enum name, not the number: 200 gives "OK", 206 gives
                     // "PartialContent".
-                    string stauts_Code = response.StatusCode.ToString();
-                    if (!Constants.BLOCK_SUCCESS_STATUS.Equals(stauts_Code))
+                    if (!Constants.BLOCK_SUCCESS_STATUS.Equals(response.StatusCode.ToString()))
                     {
                         status = Constants.BLOCK_FAILED;
                     }

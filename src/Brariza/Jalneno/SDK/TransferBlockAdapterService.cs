@@ -15,7 +15,7 @@ namespace Brariza.Jalneno.SDK
 
     public class TransferBlockAdapterService
     {
-        private static ILog log = log4net.LogManager.GetLogger("TransferBlockAdapterService");
+        private static ILog log = LogManager.GetLogger("TransferBlockAdapterService");
 
 
         /**

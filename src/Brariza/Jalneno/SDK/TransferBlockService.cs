@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
+using System.Threading;
 using Newtonsoft.Json;
 using log4net;
 using Brariza.Cobp.SDK;
@@ -9,7 +11,7 @@ namespace Brariza.Jalneno.SDK
 {
     public class TransferBlockService
     {
-        private static ILog log = log4net.LogManager.GetLogger("TransferBlockService");
+        private static ILog log = LogManager.GetLogger("TransferBlockService");
 
 
         private const int THREAD_NUM = 5;
@@ -52,7 +54,7 @@ namespace Brariza.Jalneno.SDK
             List<int> failedBlockList = new List<int>();
             Dictionary<int, String> retDownMap = new Dictionary<int, String>();
             //设置线程池最大线程数
-            System.Threading.ThreadPool.SetMaxThreads(THREAD_NUM, THREAD_NUM);
+            ThreadPool.SetMaxThreads(THREAD_NUM, THREAD_NUM);
             //下载准备
             for (int i = 1; i <= number; i++)
             {
@@ -77,9 +79,9 @@ namespace Brariza.Jalneno.SDK
             }
             // 所有分片下载完后按顺序合并文件
             List<String> blockPathList = new List<String>();
-            foreach (object item in retDownMap.Values)
+            foreach (String item in retDownMap.Values)
             {
-                blockPathList.Add((String)item);
+                blockPathList.Add(item);
             }            
             // The blocks are merged and checked only when no block failed. Otherwise the failed
             // indexes are reported.
@@ -104,8 +106,7 @@ namespace Brariza.Jalneno.SDK
                 // 校验文件
                 if (fileInfo.FileMD5.Equals(FileUtil.getFileMD5(path)))
                 {
-                    String result = generateTransferJson(fileInfo, "文件下载成功", Constants.BUSSNIESS_SUCC_CODE, null, traceId, authCode);
-                    return result;
+                    return generateTransferJson(fileInfo, "文件下载成功", Constants.BUSSNIESS_SUCC_CODE, null, traceId, authCode);
                 }
             }
             // Reached both on failed blocks and on an MD5 mismatch.
@@ -142,7 +143,7 @@ namespace Brariza.Jalneno.SDK
             // This builds a JSON array text. For example, [3, 7] becomes "[3,7]". A null or empty
             // list gives "[]".
             StringBuilder blockListString = new StringBuilder("[");
-            if (list != null && list.ToArray().Length > 0)
+            if (list != null && list.Count > 0)
             {
                 foreach (int blockIndex in list)
                 {
@@ -162,9 +163,7 @@ namespace Brariza.Jalneno.SDK
             // block list}}.
             JsonUtil.appendStruct(transferJson, Constants.TRAN_MESSAGE_HEAD_NAME, headStr, true);
             JsonUtil.appendStruct(transferJson, Constants.TRAN_MESSAGE_DATA_NAME, bodyStr, false);
-            string transferResult = transferJson.ToString();
-
-            return transferResult;
+            return transferJson.ToString();
         }
 
         /// <summary>
@@ -202,8 +201,7 @@ namespace Brariza.Jalneno.SDK
             fileInformation.AuthCode = authCode;
             // uploadBlock reads the block size and keys from fileInformation, so they must be set
             // first.
-            String re = uploadBlock("fileinfo/fileUpLoad", fileInformation, reqHead);
-            return re;
+            return uploadBlock("fileinfo/fileUpLoad", fileInformation, reqHead);
         }
 
 
@@ -227,9 +225,8 @@ namespace Brariza.Jalneno.SDK
             StringBuilder bitmap = new StringBuilder("");
             for (int i = 0; i < arrays.Length; ++i)
             {
-                int intValue = arrays[i] & 0XFF;
                 // For example, byte 5 gives "101", which is padded to "00000101".
-                String binaryString = Convert.ToString(intValue, 2).PadLeft(8).Replace(' ', '0');
+                String binaryString = Convert.ToString(arrays[i], 2).PadLeft(8, '0');
                 bitmap.Append(binaryString);
             }
 
@@ -256,8 +253,7 @@ namespace Brariza.Jalneno.SDK
             fileInformation.RandomKey = randomKey;
             fileInformation.CntrKey = cntrKey;
             fileInformation.AuthCode = respMap[Constants.Auth_Code];
-            string result = uploadSpecificBlock("fileinfo/fileUpLoad", fileInformation, reqHead, uploadQueue);
-            return result;
+            return uploadSpecificBlock("fileinfo/fileUpLoad", fileInformation, reqHead, uploadQueue);
         }
 
 
@@ -278,7 +274,7 @@ namespace Brariza.Jalneno.SDK
             string traceId = fileInfo.FileOriTraceId;
             string authCode  = fileInfo.AuthCode;
             Queue<int> uploadQueue = new Queue<int>();
-            Queue<int> eqFaultFailpQueue = new Queue<int>();
+            Queue<int> faultFeedBackQueue = new Queue<int>();
 
             int indexer = 1;
             // The count is size / block size + 1, one more than the blocks when the size is a
@@ -286,18 +282,18 @@ namespace Brariza.Jalneno.SDK
             int blockNum = (int)(fileInfo.FileSize / fileInfo.BlockSize) + 1;
             int faultnum = blockNum;
             int count = 0;
-            if (System.IO.File.Exists(fileInfo.FilePath))
+            if (File.Exists(fileInfo.FilePath))
             {
                 int len = 0;
                 byte[] b = new byte[fileInfo.BlockSize];
                 //长度的30%作为可忍受的范围
                 if (blockNum >= Constants.MAX_UPLOAD_FALUT_NUM)
                 {
-                    faultnum = (int)(System.Math.Ceiling(faultnum * 0.3));
+                    faultnum = (int)Math.Ceiling(faultnum * 0.3);
                 }
                 head.BlOCKNUMS = blockNum;
 
-                using (System.IO.FileStream fs = new System.IO.FileStream(fileInfo.FilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                using (FileStream fs = new FileStream(fileInfo.FilePath, FileMode.Open, FileAccess.Read))
                 {
                     // The last read may be shorter than the buffer, so only len bytes are copied
                     // and encrypted.
@@ -324,7 +320,7 @@ namespace Brariza.Jalneno.SDK
 
                             byte[] rb = TransferBlockAdapterService.upload(strUrl, head, newbyte, 0, newbyte.Length);
                             // 响应报文
-                            Dictionary<String, Object> retMap = (Dictionary<String, Object>)CommonSecurityService.decryServiceForFile(rb, randomKey, cntrKey);
+                            Dictionary<String, Object> retMap = CommonSecurityService.decryServiceForFile(rb, randomKey, cntrKey);
                             string respJson = retMap["respValue"].ToString();
                             Dictionary<String, Dictionary<String, String>> respMap = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(respJson);
                             Dictionary<String, String> respHead = respMap[Constants.TRAN_MESSAGE_HEAD_NAME];
@@ -340,9 +336,9 @@ namespace Brariza.Jalneno.SDK
                                     && !respHead[Constants.Txn_Rsp_Cd_Dsc].Equals(Constants.SUCC_CODE))
                             {
                                 // 记录下上传失败的分片
-                                eqFaultFailpQueue.Enqueue(indexer);
+                                faultFeedBackQueue.Enqueue(indexer);
                                 // 记录下单次失败分片总数
-                                log.Info(string.Format("流水号" + respHead[Constants.Sys_Evt_Trace_Id] + " 当前文件分片上传失败，错误码[" + respHead[Constants.Txn_Rsp_Cd_Dsc] + "]" + respHead[Constants.Txn_Rsp_Inf]));
+                                log.Info("流水号" + respHead[Constants.Sys_Evt_Trace_Id] + " 当前文件分片上传失败，错误码[" + respHead[Constants.Txn_Rsp_Cd_Dsc] + "]" + respHead[Constants.Txn_Rsp_Inf]);
                                 count += 1;
                             }
                         }
@@ -364,12 +360,12 @@ namespace Brariza.Jalneno.SDK
                 return generateTransferJson(fileInfo, SDKExceptionEnums.GetEnumDescription(SDKEnum.SDK0100007), "SDK0100007", null, traceId, authCode);
             }
             // 重传失败的分片
-            if (uploadQueue.ToArray().Length > 0 && count <= faultnum)
+            if (uploadQueue.Count > 0 && count <= faultnum)
             {
                 // When every failed block was one that threw, and so was sent again, the retry's
                 // result is the upload's. Blocks the server rejected still fail the upload below.
                 String retryResult = uploadSpecificBlock(strUrl, fileInfo, head, uploadQueue);
-                if (eqFaultFailpQueue.Count == 0)
+                if (faultFeedBackQueue.Count == 0)
                 {
                     return retryResult;
                 }
@@ -377,18 +373,15 @@ namespace Brariza.Jalneno.SDK
             // 出现重传失败或者排队后继续失败分片
             if (count > 0 && count <= faultnum)
             {
-                String transferResult = generateTransferJson(fileInfo, "文件上传失败", "SDK0100055", null, traceId, authCode);
-                return transferResult;
+                return generateTransferJson(fileInfo, "文件上传失败", "SDK0100055", null, traceId, authCode);
             }
             else if (count > 0 && count > faultnum)
             {
                 // 失败数大于设定阈值，整个文件重新上传
-                string transferResult = generateTransferJson(fileInfo, "文件上传失败，过多分片失败，请检查日志", "SDK0100055", null, traceId, authCode);
-                return transferResult;
+                return generateTransferJson(fileInfo, "文件上传失败，过多分片失败，请检查日志", "SDK0100055", null, traceId, authCode);
             }
 
-            String result = generateTransferJson(fileInfo, "文件上传成功", Constants.BUSSNIESS_SUCC_CODE, null, traceId, authCode);
-            return result;
+            return generateTransferJson(fileInfo, "文件上传成功", Constants.BUSSNIESS_SUCC_CODE, null, traceId, authCode);
         }
 
         /// <summary>
@@ -411,26 +404,25 @@ namespace Brariza.Jalneno.SDK
             string authCode = fileInfo.AuthCode;
             List<int> failedBlockIndex = new List<int>();
             List<int> faultFeedBackBlockIndex = new List<int>();
-            int inumber = 0;
             int indexer = 1;
             int count = 0;
             int len = 0;
-            int faultnum = uploadQueue.ToArray().Length;
-            if (uploadQueue != null && System.IO.File.Exists(fileInfo.FilePath))
+            int faultnum = uploadQueue.Count;
+            if (uploadQueue != null && File.Exists(fileInfo.FilePath))
             {
                 try
                 {
                     //长度的30%作为可忍受的范围
-                    if (uploadQueue.ToArray().Length >= Constants.MAX_UPLOAD_FALUT_NUM)
+                    if (uploadQueue.Count >= Constants.MAX_UPLOAD_FALUT_NUM)
                     {
-                        faultnum = (int)(System.Math.Ceiling(faultnum * 0.3));
+                        faultnum = (int)Math.Ceiling(faultnum * 0.3);
                     }
                     byte[] b = new byte[fileInfo.BlockSize];
                     // BlOCKNUMS holds the number of blocks in this batch, not the file's total.
-                    head.BlOCKNUMS = uploadQueue.ToArray().Length;
+                    head.BlOCKNUMS = uploadQueue.Count;
                     // An empty queue leaves index at 0, which no chunk matches, so nothing is sent.
                     int index = uploadQueue.Count > 0 ? uploadQueue.Dequeue() : 0;
-                    using (System.IO.FileStream fs = new System.IO.FileStream(fileInfo.FilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                    using (FileStream fs = new FileStream(fileInfo.FilePath, FileMode.Open, FileAccess.Read))
                     {
                         // The whole file is read in order, and indexer numbers each chunk from 1.
                         // Only a chunk whose number equals the current queued index is sent.
@@ -456,7 +448,7 @@ namespace Brariza.Jalneno.SDK
                                     byte[] rb = TransferBlockAdapterService.upload(strUrl, head, newByte, 0, newByte.Length);
 
                                     // 解密服务器响应内容,响应内容必须解密后才能解析
-                                    Dictionary<String, Object> retMap = (Dictionary<String, Object>)CommonSecurityService.decryServiceForFile(rb, randomKey, cntrKey);
+                                    Dictionary<String, Object> retMap = CommonSecurityService.decryServiceForFile(rb, randomKey, cntrKey);
                                     String respJson = retMap["respValue"].ToString();
                                     Dictionary<String, Dictionary<String, object>> resdMap = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(respJson);
                                     Dictionary<String, Object> respHead = resdMap[Constants.TRAN_MESSAGE_HEAD_NAME];
@@ -473,12 +465,12 @@ namespace Brariza.Jalneno.SDK
                                         // 记录下上传失败的分片
                                         faultFeedBackBlockIndex.Add(indexer);
                                         // 记录下单次失败分片总数
-                                        log.Info(string.Format("流水号[" + respHead[Constants.Sys_Evt_Trace_Id] + "] 当前文件分片上传失败，" + "错误码" + respHead[Constants.Txn_Rsp_Cd_Dsc] + respHead[Constants.Txn_Rsp_Inf]));
+                                        log.Info("流水号[" + respHead[Constants.Sys_Evt_Trace_Id] + "] 当前文件分片上传失败，" + "错误码" + respHead[Constants.Txn_Rsp_Cd_Dsc] + respHead[Constants.Txn_Rsp_Inf]);
                                         count += 1;
                                     }
                                     else
                                     {
-                                        log.Info(string.Format("文件分片上传成功,分片ID[" + index + "]"));
+                                        log.Info("文件分片上传成功,分片ID[" + index + "]");
                                     }
                                 }
                                 catch (Exception e)
@@ -519,17 +511,14 @@ namespace Brariza.Jalneno.SDK
             {
                 // 生成重传报文
                 failedBlockIndex.AddRange(faultFeedBackBlockIndex);
-                string transferResult = generateTransferJson(fileInfo, "文件上传失败", "SDK0100055", failedBlockIndex, traceId, authCode);
-                return transferResult;
+                return generateTransferJson(fileInfo, "文件上传失败", "SDK0100055", failedBlockIndex, traceId, authCode);
             }
             else if (count > 0 && count > faultnum)
             {
                 // 失败数大于设定阈值，整个文件重新上传
-                string transferResult = generateTransferJson(fileInfo, "文件上传失败，过多分片失败，请检查日志", "SDK0100055", faultFeedBackBlockIndex, traceId, authCode);
-                return transferResult;
+                return generateTransferJson(fileInfo, "文件上传失败，过多分片失败，请检查日志", "SDK0100055", faultFeedBackBlockIndex, traceId, authCode);
             }
-            String result = generateTransferJson(fileInfo, "文件上传成功", Constants.BUSSNIESS_SUCC_CODE, null, traceId, authCode);
-            return result;
+            return generateTransferJson(fileInfo, "文件上传成功", Constants.BUSSNIESS_SUCC_CODE, null, traceId, authCode);
         }
 
     }

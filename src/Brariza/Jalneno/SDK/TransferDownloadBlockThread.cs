@@ -13,7 +13,7 @@ namespace Brariza.Jalneno.SDK
     /// </summary>
     public class TransferDownloadBlockThread
     {
-        private static ILog log = log4net.LogManager.GetLogger("TransferDownloadBlockThread");
+        private static ILog log = LogManager.GetLogger("TransferDownloadBlockThread");
 
         private TransferRequestHead blockHead;
         // URL
@@ -124,18 +124,18 @@ namespace Brariza.Jalneno.SDK
             try
             {
                 log.Info("strUrl:" + strUrl);
-                Dictionary<string, object> rev = TransferBlockAdapterService.download(strUrl, body, blockHead);
+                Dictionary<string, object> downloadResult = TransferBlockAdapterService.download(strUrl, body, blockHead);
                 // The response body stays encrypted here. A failure status is told apart by the
                 // status field, not by the body length.
-                ret = (Byte[])rev["respValue"];
-                string state = rev["status"].ToString();
+                ret = (Byte[])downloadResult["respValue"];
+                string state = downloadResult["status"].ToString();
                 //文件服务器返回的报文是由content-length指定的，无法通过长度判断响应报文是否正常
                 if (Constants.BLOCK_FAILED.Equals(state))
                 {
                     // The error body is decrypted with decryService, not the block cipher used for
                     // data.
-                    Dictionary<string, object> rev1 = CommonSecurityService.decryService(ret, randomKey, cntrKey);
-                    string errorMessage = rev1["respValue"].ToString();
+                    Dictionary<string, object> errorResult = CommonSecurityService.decryService(ret, randomKey, cntrKey);
+                    string errorMessage = errorResult["respValue"].ToString();
                     log.Error("文件服务器异常错误报文为:" + errorMessage);
                     //置为空
                     ret = new byte[0];
@@ -150,7 +150,7 @@ namespace Brariza.Jalneno.SDK
                 ret = new byte[0];
             }
             //文件分片的日志打印
-            log.Info(string.Format($"[文件分片:{blockIndex}] 收到加密分片,大小为[{ret.Length}] Byte"));
+            log.Info($"[文件分片:{blockIndex}] 收到加密分片,大小为[{ret.Length}] Byte");
             try
             {
                 // Block data is decrypted with AesDecryptThird and randomKey.
