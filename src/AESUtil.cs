@@ -8,7 +8,7 @@ namespace Brariza.Cobp.SDK
         public void TestAES()
         {
             string S = "反间谍法，地方";
-            string EncryptS =AesEncrypt(System.Text.Encoding.Default.GetBytes(S),"12345678876543211234567887654abc");
+            string EncryptS =AesEncrypt(Encoding.Default.GetBytes(S),"12345678876543211234567887654abc");
             Console.WriteLine(EncryptS);
             Console.WriteLine(AesDecrypt(EncryptS, "12345678876543211234567887654abc"));
         }
@@ -18,19 +18,19 @@ namespace Brariza.Cobp.SDK
         /// </summary>
         public static string AesEncrypt(byte[] toEncryptArray, string key)
         {
-            byte[] keyArray = new byte[16];
+            byte[] ivArray = new byte[16];
 
             RijndaelManaged rDel = new RijndaelManaged
             {
-                Key = System.Text.Encoding.UTF8.GetBytes(key),
+                Key = Encoding.UTF8.GetBytes(key),
                 Mode = CipherMode.CBC,
-                IV = keyArray,
+                IV = ivArray,
                 Padding = PaddingMode.PKCS7
             };
 
             ICryptoTransform cTransform = rDel.CreateEncryptor();
             byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
-            return Convert.ToBase64String(resultArray, 0, resultArray.Length);
+            return Convert.ToBase64String(resultArray);
         }
 
         /// <summary>
@@ -38,13 +38,13 @@ namespace Brariza.Cobp.SDK
         /// </summary>
         public static byte[] AesEncryptSec(byte[] toEncryptArray, string key)
         {
-            byte[] keyArray = new byte[16];
+            byte[] ivArray = new byte[16];
 
             RijndaelManaged rDel = new RijndaelManaged
             {
-                Key = System.Text.Encoding.UTF8.GetBytes(key),
+                Key = Encoding.UTF8.GetBytes(key),
                 Mode = CipherMode.CBC,
-                IV = keyArray,
+                IV = ivArray,
                 Padding = PaddingMode.PKCS7
             };
 
@@ -61,20 +61,20 @@ namespace Brariza.Cobp.SDK
         {
             if (string.IsNullOrEmpty(str)) return null;
 
-            Byte[] toEncryptArray = Convert.FromBase64String(str);
+            Byte[] toDecryptArray = Convert.FromBase64String(str);
 
             RijndaelManaged rDel = new RijndaelManaged
             {
-                Key = System.Text.Encoding.UTF8.GetBytes(key),
+                Key = Encoding.UTF8.GetBytes(key),
                 Mode = CipherMode.CBC,
                 IV = new byte[16],
                 Padding = PaddingMode.PKCS7
             };
 
             ICryptoTransform cTransform = rDel.CreateDecryptor();
-            Byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+            Byte[] resultArray = cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
 
-            return System.Text.Encoding.Default.GetString(resultArray);
+            return Encoding.Default.GetString(resultArray);
 
         }
 
@@ -84,40 +84,39 @@ namespace Brariza.Cobp.SDK
         public static byte[] AesDecryptSec(string str, string key)
         {
             if (string.IsNullOrEmpty(str)) return null;
-            Byte[] toEncryptArray = Convert.FromBase64String(str);
+            Byte[] toDecryptArray = Convert.FromBase64String(str);
 
-            byte[] keyArray = new byte[16];
+            byte[] ivArray = new byte[16];
 
             RijndaelManaged rDel = new RijndaelManaged
             {
-                Key = System.Text.Encoding.UTF8.GetBytes(key),
+                Key = Encoding.UTF8.GetBytes(key),
                 Mode = CipherMode.CBC,
-                IV = keyArray,
+                IV = ivArray,
                 Padding = PaddingMode.PKCS7
             };
 
             ICryptoTransform cTransform = rDel.CreateDecryptor();
-            Byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+            Byte[] resultArray = cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
 
             return resultArray;
         }
 
-        public static byte[] AesDecryptThird(byte[] byteContent, string key)
+        public static byte[] AesDecryptThird(byte[] toDecryptArray, string key)
         {
-            byte[] toEncryptArray = byteContent;
+            byte[] ivArray = new byte[16];
 
-            byte[] keyArray = new byte[16];
 
             RijndaelManaged rDel = new RijndaelManaged
             {
-                Key = System.Text.Encoding.UTF8.GetBytes(key),
+                Key = Encoding.UTF8.GetBytes(key),
                 Mode = CipherMode.CBC,
-                IV = keyArray,
+                IV = ivArray,
                 Padding = PaddingMode.PKCS7
             };
 
             ICryptoTransform cTransform = rDel.CreateDecryptor();
-            Byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+            Byte[] resultArray = cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
 
             return resultArray;
         }

@@ -27,14 +27,14 @@ namespace Brariza.Cobp.SDK
 
 
             SDKRequestHead head = null;
-            String respPlaintMsg = "";
+            String reqClipherMsg = "";
             try
             {
                 /* 组请求头报文 */
                 head = PackHeadService.packReqHeadByBean(null, null, null);
 
                 /* 进行开发者验证加密 */
-                respPlaintMsg = ApproveDevService.encryString(head, dek);
+                reqClipherMsg = ApproveDevService.encryString(head, dek);
             }
             catch (Exception e)
             {
@@ -45,7 +45,7 @@ namespace Brariza.Cobp.SDK
             // The caller must return this same context to approveDecry, since RndmNum is the DEK
             // that decrypts the reply.
             dataContext.RndmNum = dek;
-            dataContext.ReqClipherMsg = respPlaintMsg;
+            dataContext.ReqClipherMsg = reqClipherMsg;
             if (head != null)
             {
                 dataContext.APPKey = head.appKey;
@@ -72,10 +72,10 @@ namespace Brariza.Cobp.SDK
         {
             // RndmNum must still hold the DEK that approveEncry stored, or decryption fails.
             String dek = dataContext.RndmNum;
-            String respPlaintMsg = "";
+            String respPlainMsg = "";
             try
             {
-                respPlaintMsg = ApproveDevService.decryString(rspJson, dek);
+                respPlainMsg = ApproveDevService.decryString(rspJson, dek);
             }
             catch (Exception e)
             {
@@ -83,7 +83,7 @@ namespace Brariza.Cobp.SDK
                 dataContext.Status = false;
                 return dataContext;
             }
-            dataContext.RespPlainMsg = respPlaintMsg;
+            dataContext.RespPlainMsg = respPlainMsg;
             dataContext.Status = true;
             return dataContext;
         }
@@ -113,7 +113,7 @@ namespace Brariza.Cobp.SDK
                 reqJson = CoverHeadService.cover(head, reqJson);
 
                 // 请求业务所需的报文
-                reqClipherMsg = System.Text.Encoding.UTF8.GetString(CommonSecurityService.encryService(reqJson, dek, cntrKey, syncKey));
+                reqClipherMsg = Encoding.UTF8.GetString(CommonSecurityService.encryService(reqJson, dek, cntrKey, syncKey));
                 dataContext.CntrKey = cntrKey;
             }
             catch (Exception e)
@@ -150,13 +150,13 @@ namespace Brariza.Cobp.SDK
         public static DataContext serviceDecry(String rspJson, DataContext dataContext)
         {
             String dek = dataContext.RndmNum;
-            String respPlaintMsg = "";
+            String respPlainMsg = "";
             try
             {
                 // Needs the CntrKey that serviceEncry stored in this context together with the
                 // DEK.
                 Dictionary<String, Object> decryptResult = CommonSecurityService.decryServiceMessage(rspJson, dek, dataContext.CntrKey);
-                respPlaintMsg = decryptResult["respValue"].ToString();
+                respPlainMsg = decryptResult["respValue"].ToString();
             }
             catch (Exception e)
             {
@@ -164,7 +164,7 @@ namespace Brariza.Cobp.SDK
                 dataContext.Status = false;
                 return dataContext;
             }
-            dataContext.RespPlainMsg = respPlaintMsg;
+            dataContext.RespPlainMsg = respPlainMsg;
             dataContext.Status = true;
             return dataContext;
         }

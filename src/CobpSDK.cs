@@ -2,9 +2,11 @@ namespace Brariza.Cobp.SDK
 {
     using System;
     using System.Collections.Generic;
+    using System.Collections.Specialized;
     using System.IO;
     using System.Net;
     using System.Reflection;
+    using System.Net.Security;
     using System.Security.Cryptography;
     using System.Security.Cryptography.X509Certificates;
     using System.Text;
@@ -37,19 +39,16 @@ namespace Brariza.Cobp.SDK
 
         public static string encryString(SDKRequestHead head, string randomKey)
         {
-            string str = StrUtil.nextString(16);
-            string str2 = StrUtil.CreateRandCdkeys(16);
-            byte[] encrypKey = Encoding.Default.GetBytes(str);
-            byte[] signKey = Encoding.Default.GetBytes(str2);
+            byte[] encrypKey = Encoding.Default.GetBytes(StrUtil.nextString(16));
+            byte[] signKey = Encoding.Default.GetBytes(StrUtil.CreateRandCdkeys(16));
             StringBuilder sb = new StringBuilder("{");
 
             // 对api凭证+随机数+mac地址+ip地址进行签名
             string msgToSign = head.appKey + head.rndmNum + head.macAdr + head.ipAdr;
 
             // 商户端生成签名
-            byte[] signByte = new byte[msgToSign.Length];
-            SHA256 SHA256 = new SHA256CryptoServiceProvider();
-            signByte = SHA256.ComputeHash(Encoding.UTF8.GetBytes(msgToSign));
+            SHA256 sha256 = new SHA256CryptoServiceProvider();
+            byte[] signByte = sha256.ComputeHash(Encoding.UTF8.GetBytes(msgToSign));
             String merchantSign = RSAUtil.RSASign(signByte, ConfigFile.PRIVATE_KEY);
             head.sgn = merchantSign;
 
@@ -57,8 +56,8 @@ namespace Brariza.Cobp.SDK
             // 拼装的报文头和报文体
             String encodedEncrypKey = Convert.ToBase64String(encrypKey);
             JsonUtil.appendField(sb, Constants.CNTRSGNWRKSCRTKEY, encodedEncrypKey, true);
-            string encodedEncrypKey2 = Convert.ToBase64String(signKey);
-            JsonUtil.appendField(sb, Constants.SYNCWRKSCRTKEY, encodedEncrypKey2, false);
+            string encodedSignKey = Convert.ToBase64String(signKey);
+            JsonUtil.appendField(sb, Constants.SYNCWRKSCRTKEY, encodedSignKey, false);
             String commonData = sb.ToString();
             sb = new StringBuilder("{");
             JsonUtil.appendStruct(
@@ -94,10 +93,10 @@ namespace Brariza.Cobp.SDK
             int status = 0;
             Dictionary<string, object> map = new Dictionary<string, object>();
             string json = decryString(Encoding.UTF8.GetString(resp), randomKey);
-            Dictionary<string, Dictionary<string, string>> reqMessage =
+            Dictionary<string, Dictionary<string, string>> respMap =
                 JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(json);
-            Dictionary<string, string> respData = reqMessage[Constants.TRAN_MESSAGE_DATA_NAME];
-            Dictionary<string, string> respHead = reqMessage[Constants.TRAN_MESSAGE_HEAD_NAME];
+            Dictionary<string, string> respData = respMap[Constants.TRAN_MESSAGE_DATA_NAME];
+            Dictionary<string, string> respHead = respMap[Constants.TRAN_MESSAGE_HEAD_NAME];
             // 采用通讯头部的【返回代码】+【返回代码描述】
             // 进行交易成功或失败的判断。请知悉
 
@@ -132,11 +131,11 @@ namespace Brariza.Cobp.SDK
             {
                 throw new SDKException(SDKExceptionEnums.GetEnumDescription(SDKEnum.SDK0200011));
             }
-            Dictionary<string, string> jssonResp =
+            Dictionary<string, string> jsonResp =
                 JsonConvert.DeserializeObject<Dictionary<string, string>>(resp);
 
-            string msg = jssonResp[Constants.SCRT_TRAN_MESSAGE_DATA_NAME];
-            string signMsg = jssonResp[Constants.SCRT_TRAN_MESSAGE_SGN_NAME];
+            string msg = jsonResp[Constants.SCRT_TRAN_MESSAGE_DATA_NAME];
+            string signMsg = jsonResp[Constants.SCRT_TRAN_MESSAGE_SGN_NAME];
             byte[] decryptionBytes = AESUtil.AesDecryptThird(
                 Convert.FromBase64String(msg), randomKey);
             string respMessage = Encoding.UTF8.GetString(decryptionBytes);
@@ -147,12 +146,12 @@ namespace Brariza.Cobp.SDK
             {
                 throw new SDKException(SDKExceptionEnums.GetEnumDescription(SDKEnum.SDK0200011));
             }
-            Dictionary<string, Dictionary<string, string>> reqMessage =
+            Dictionary<string, Dictionary<string, string>> respMap =
                 JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(
                     respMessage);
-            Dictionary<string, string> respData = reqMessage[Constants.TRAN_MESSAGE_DATA_NAME];
-            Dictionary<string, string> respHead = reqMessage[Constants.TRAN_MESSAGE_HEAD_NAME];
-            string tocken = respData[Constants.TOKEN_FIELD_NAME];
+            Dictionary<string, string> respData = respMap[Constants.TRAN_MESSAGE_DATA_NAME];
+            Dictionary<string, string> respHead = respMap[Constants.TRAN_MESSAGE_HEAD_NAME];
+            string token = respData[Constants.TOKEN_FIELD_NAME];
             string expirein = respData[Constants.TOKEN_EXPIREIN];
             Dictionary<string, string> dataMap = new Dictionary<string, string>();
             if (expirein != null && !"".Equals(expirein))
@@ -160,7 +159,7 @@ namespace Brariza.Cobp.SDK
                 dataMap.Add("expirein", expirein);
             }
 
-            dataMap.Add("token", tocken);
+            dataMap.Add("token", token);
             if (respData.ContainsKey(Constants.CNTRSGNWRKSCRTKEY) && respData.ContainsKey(Constants.SYNCWRKSCRTKEY))
             {
 
@@ -182,9 +181,9 @@ namespace Brariza.Cobp.SDK
         {
             try
             {
-                Dictionary<string, object> reqMessage =
+                Dictionary<string, object> messageMap =
                     JsonConvert.DeserializeObject<Dictionary<string, object>>(json);
-                if (reqMessage.ContainsKey(Constants.TRAN_MESSAGE_HEAD_NAME))
+                if (messageMap.ContainsKey(Constants.TRAN_MESSAGE_HEAD_NAME))
                 {
                     return false;
                 }
@@ -411,18 +410,16 @@ namespace Brariza.Cobp.SDK
                 httpRequest.ProtocolVersion = HttpVersion.Version11;
 
 
-                Stream instream = httpRequest.GetRequestStream();
-                instream.Write(reqJson, 0, reqJson.Length);
+                Stream reqStream = httpRequest.GetRequestStream();
+                reqStream.Write(reqJson, 0, reqJson.Length);
 
                 httpRequest.Timeout = 50000;
 
                 HttpWebResponse response = (HttpWebResponse)httpRequest.GetResponse();
-                Stream outstream = response.GetResponseStream();
-                Encoding ret = Encoding.UTF8;
-                StreamReader ret1 = new StreamReader(outstream, ret);
-                output = ret1.ReadToEnd();
-                outstream.Dispose();
-                outstream.Dispose();
+                Stream respStream = response.GetResponseStream();
+                StreamReader reader = new StreamReader(respStream, Encoding.UTF8);
+                output = reader.ReadToEnd();
+                respStream.Dispose();
 
                 log.Info("响应报文" + output);
 
@@ -444,7 +441,7 @@ namespace Brariza.Cobp.SDK
             var property = typeof(WebHeaderCollection).GetProperty("InnerCollection", BindingFlags.Instance | BindingFlags.NonPublic);
             if (property != null)
             {
-                var collection = property.GetValue(header, null) as System.Collections.Specialized.NameValueCollection;
+                var collection = property.GetValue(header, null) as NameValueCollection;
                 collection[name] = value;
             }
         }
@@ -500,18 +497,16 @@ namespace Brariza.Cobp.SDK
 
                 ServicePointManager.ServerCertificateValidationCallback += RemoteCertificateValidate;
 
-                Stream instream = httpRequest.GetRequestStream();
-                instream.Write(reqJson, 0, reqJson.Length);
+                Stream reqStream = httpRequest.GetRequestStream();
+                reqStream.Write(reqJson, 0, reqJson.Length);
 
                 httpRequest.Timeout = 50000;
 
                 HttpWebResponse response = (HttpWebResponse)httpRequest.GetResponse();
-                Stream outstream = response.GetResponseStream();
-                Encoding ret = Encoding.UTF8;
-                StreamReader ret1 = new StreamReader(outstream, ret);
-                output = ret1.ReadToEnd();
-                outstream.Dispose();
-                outstream.Dispose();
+                Stream respStream = response.GetResponseStream();
+                StreamReader reader = new StreamReader(respStream, Encoding.UTF8);
+                output = reader.ReadToEnd();
+                respStream.Dispose();
 
                 log.Info("响应报文" + output);
 
@@ -530,32 +525,32 @@ namespace Brariza.Cobp.SDK
             var property = typeof(WebHeaderCollection).GetProperty("InnerCollection", BindingFlags.Instance | BindingFlags.NonPublic);
             if (property != null)
             {
-                var collection = property.GetValue(header, null) as System.Collections.Specialized.NameValueCollection;
+                var collection = property.GetValue(header, null) as NameValueCollection;
                 collection[name] = value;
             }
         }
 
-        public static bool RemoteCertificateValidationCallback(System.Object sender,
+        public static bool RemoteCertificateValidationCallback(Object sender,
             X509Certificate certificate,
             X509Chain chain,
-            System.Net.Security.SslPolicyErrors sslPolicyErrors)
+            SslPolicyErrors sslPolicyErrors)
         {
-            return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
+            return sslPolicyErrors == SslPolicyErrors.None;
         }
 
-        public bool CheckValidationResult(System.Object sender,
+        public bool CheckValidationResult(Object sender,
             X509Certificate certificate,
             X509Chain chain,
-            System.Net.Security.SslPolicyErrors errors)
+            SslPolicyErrors errors)
         {
-            return errors == System.Net.Security.SslPolicyErrors.None;
+            return errors == SslPolicyErrors.None;
         }
 
         private static bool RemoteCertificateValidate(
                 object sender, X509Certificate cert,
-                X509Chain chain, System.Net.Security.SslPolicyErrors error)
+                X509Chain chain, SslPolicyErrors error)
         {
-            return error == System.Net.Security.SslPolicyErrors.None;
+            return error == SslPolicyErrors.None;
         }
 
         public class TrustAllCertificatePolicy : ICertificatePolicy

@@ -2,8 +2,6 @@ using Newtonsoft.Json;
 using log4net;
 using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Security.Cryptography;
 using System.Text;
 
 namespace Brariza.Cobp.SDK
@@ -85,12 +83,12 @@ namespace Brariza.Cobp.SDK
         /// <param name="bean">交易bean</param>
         /// <param name="json">响应报文</param>
         /// <param name="randomKey">解密密钥</param>
-        /// <param name="cnTrKey">签名</param>
+        /// <param name="cntrKey">签名</param>
         /// <returns></returns>
-        public static Boolean decryService(AbstractBussinessBean bean, byte[] json, String randomKey, String cnTrKey)
+        public static Boolean decryService(AbstractBussinessBean bean, byte[] json, String randomKey, String cntrKey)
         {
             Boolean dev = false;
-            String respJson = decry(json, randomKey, cnTrKey);
+            String respJson = decry(json, randomKey, cntrKey);
             Dictionary<String, Dictionary<String, Object>> ret = JsonConvert.DeserializeObject<Dictionary<String, Dictionary<String, Object>>>(respJson);
            
             var head = ret[Constants.TRAN_MESSAGE_HEAD_NAME];
@@ -139,24 +137,16 @@ namespace Brariza.Cobp.SDK
         /// </summary>
         /// <param name="respJsonByte">返回的交易报文</param>
         /// <param name="randomKey"></param>
-        /// <param name="cnTrKey"></param>
+        /// <param name="cntrKey"></param>
         /// <returns></returns>
-        public static String decry(byte[] respJsonByte, String randomKey, String cnTrKey)
+        public static String decry(byte[] respJsonByte, String randomKey, String cntrKey)
         {
-
-            String resp = decryString(Encoding.UTF8.GetString(respJsonByte), randomKey, cnTrKey);
-
-            return resp;
+            return decryString(Encoding.UTF8.GetString(respJsonByte), randomKey, cntrKey);
         }
 
         private static Byte[] encry(byte[] reqByte, String randomKey, String cntrKey, String syncKey)
         {
-
-            String reqEncry = encryString(reqByte, randomKey, cntrKey, syncKey);
-
-            byte[] reqEncryByte = Encoding.UTF8.GetBytes(reqEncry);
-
-            return reqEncryByte;
+            return Encoding.UTF8.GetBytes(encryString(reqByte, randomKey, cntrKey, syncKey));
         }
 
         public static String callbackEncryString(String reqStr, String randomKey)
@@ -239,18 +229,16 @@ namespace Brariza.Cobp.SDK
         /// </summary>
         /// <param name="json"></param>
         /// <param name="randomKey"></param>
-        /// <param name="cnTrKey"></param>
+        /// <param name="cntrKey"></param>
         /// <returns></returns>
-        public static Dictionary<String, Object> decryService(byte[] json, String randomKey, String cnTrKey)
+        public static Dictionary<String, Object> decryService(byte[] json, String randomKey, String cntrKey)
         {
-            Dictionary<String, Object> ret = decryServiceMessage(System.Text.Encoding.UTF8.GetString(json), randomKey, cnTrKey);
-            return ret;
+            return decryServiceMessage(Encoding.UTF8.GetString(json), randomKey, cntrKey);
         }
 
-        public static Dictionary<String, Object> decryServiceForFile(byte[] json, String randomKey, String cnTrKey)
+        public static Dictionary<String, Object> decryServiceForFile(byte[] json, String randomKey, String cntrKey)
         {
-            Dictionary<String, Object> ret = decryServiceMessageForFile(System.Text.Encoding.UTF8.GetString(json), randomKey, cnTrKey);
-            return ret;
+            return decryServiceMessageForFile(Encoding.UTF8.GetString(json), randomKey, cntrKey);
         }
 
         /// <summary>
@@ -258,17 +246,17 @@ namespace Brariza.Cobp.SDK
         /// </summary>
         /// <param name="json"></param>
         /// <param name="randomKey"></param>
-        /// <param name="cnTrKey"></param>
+        /// <param name="cntrKey"></param>
         /// <returns></returns>
-        public static Dictionary<String, Object> decryServiceMessage(String json, String randomKey, String cnTrKey)
+        public static Dictionary<String, Object> decryServiceMessage(String json, String randomKey, String cntrKey)
         {
             bool dev = false;
             Dictionary<String, Object> retValue = new Dictionary<String, Object>();
-            String respJson = decryString(json, randomKey, cnTrKey);
-            Dictionary<String, Dictionary<String, Object>> ret1 = JsonConvert.DeserializeObject<Dictionary<String, Dictionary<String, Object>>>(respJson);
+            String respJson = decryString(json, randomKey, cntrKey);
+            Dictionary<String, Dictionary<String, Object>> respMap = JsonConvert.DeserializeObject<Dictionary<String, Dictionary<String, Object>>>(respJson);
           
-            var head = ret1[Constants.TRAN_MESSAGE_HEAD_NAME];
-            var data = ret1[Constants.TRAN_MESSAGE_DATA_NAME];
+            var head = respMap[Constants.TRAN_MESSAGE_HEAD_NAME];
+            var data = respMap[Constants.TRAN_MESSAGE_DATA_NAME];
 
             string txnRspCdDsc = head[Constants.Txn_Rsp_Cd_Dsc].ToString();
              log.Info("ircd:" + txnRspCdDsc);
@@ -329,17 +317,17 @@ namespace Brariza.Cobp.SDK
         /// </summary>
         /// <param name="json"></param>
         /// <param name="randomKey"></param>
-        /// <param name="cnTrKey"></param>
+        /// <param name="cntrKey"></param>
         /// <returns></returns>
-        public static Dictionary<String, Object> decryServiceMessageForFile(String json, String randomKey, String cnTrKey)
+        public static Dictionary<String, Object> decryServiceMessageForFile(String json, String randomKey, String cntrKey)
         {
             Boolean dev = false;
             Dictionary<String, Object> retValue = new Dictionary<String, Object>();
-            String respJson = decryString(json, randomKey, cnTrKey);
-            Dictionary<String, Dictionary<String, Object>> ret1 = JsonConvert.DeserializeObject<Dictionary<String, Dictionary<String, Object>>>(respJson);
+            String respJson = decryString(json, randomKey, cntrKey);
+            Dictionary<String, Dictionary<String, Object>> respMap = JsonConvert.DeserializeObject<Dictionary<String, Dictionary<String, Object>>>(respJson);
            
-            var head = ret1[Constants.TRAN_MESSAGE_HEAD_NAME];
-            var data = ret1[Constants.TRAN_MESSAGE_DATA_NAME];
+            var head = respMap[Constants.TRAN_MESSAGE_HEAD_NAME];
+            var data = respMap[Constants.TRAN_MESSAGE_DATA_NAME];
 
             string txnRspCdDsc = head[Constants.Txn_Rsp_Cd_Dsc].ToString();
             if (Constants.BUSSNIESS_SUCC_CODE.Equals(txnRspCdDsc) || Constants.TOKEN_NEAR_INVALID_ER_CODE.Equals(txnRspCdDsc))
@@ -388,17 +376,17 @@ namespace Brariza.Cobp.SDK
             String data = ret[Constants.SCRT_TRAN_MESSAGE_DATA_NAME];
             String sgn = ret[Constants.SCRT_TRAN_MESSAGE_SGN_NAME];
             byte[] respbyte =  AESUtil.AesDecryptThird(Convert.FromBase64String(data), decryptkey);
-            var calbackRet = Encoding.UTF8.GetString(respbyte);
+            var callbackMessage = Encoding.UTF8.GetString(respbyte);
             log.Info("解密后的响应报文长度:" + respbyte.Length);
             byte[] respbyteSha256 = HashUtil.sha256Sec(respbyte);
             byte[] respByteSha256Aes = AESUtil.AesEncryptSec(respbyteSha256, decryptkey);
             String newSign = Convert.ToBase64String(respByteSha256Aes);
-            Boolean dev = signEquals(newSign, sgn);
-            if (!dev)
+            Boolean signCheck = signEquals(newSign, sgn);
+            if (!signCheck)
             {
                 throw new SDKException(SDKExceptionEnums.GetEnumDescription(SDKEnum.SDK0200011));
             }
-            return calbackRet;
+            return callbackMessage;
         }
 
         public static String callbackDecryMessage4Test(String respJson, String privateKey)
@@ -417,20 +405,20 @@ namespace Brariza.Cobp.SDK
             String data = ret[Constants.SCRT_TRAN_MESSAGE_DATA_NAME];
             String sgn = ret[Constants.SCRT_TRAN_MESSAGE_SGN_NAME];
             byte[] respbyte = AESUtil.AesDecryptThird(Convert.FromBase64String(data), decryptkey);
-            string calbackRet = Encoding.UTF8.GetString(respbyte);
+            string callbackMessage = Encoding.UTF8.GetString(respbyte);
             log.Info("解密后的响应报文长度:" + respbyte.Length);
             byte[] respbyteSha256 = HashUtil.sha256Sec(respbyte);
             byte[] respByteSha256Aes = AESUtil.AesEncryptSec(respbyteSha256, decryptkey);
             String newSign = Convert.ToBase64String(respByteSha256Aes);
-            Boolean dev = signEquals(newSign, sgn);
-            if (!dev)
+            Boolean signCheck = signEquals(newSign, sgn);
+            if (!signCheck)
             {
                 throw new SDKException(SDKExceptionEnums.GetEnumDescription(SDKEnum.SDK0200011));
             }
-            return calbackRet;
+            return callbackMessage;
         }
 
-        public static String decryString(String respJson, String randomKey, String cnTrKey)
+        public static String decryString(String respJson, String randomKey, String cntrKey)
         {
 
             // A plain message carries no signature to check, so it is refused.
@@ -446,10 +434,10 @@ namespace Brariza.Cobp.SDK
             var retResp = Encoding.UTF8.GetString(respbyte);
             log.Info("解密后的响应报文长度:" + respbyte.Length);
             byte[] respbyteSha256 = HashUtil.sha256Sec(respbyte);
-            byte[] respByteSha256Aes = AESUtil.AesEncryptSec(respbyteSha256, cnTrKey);
+            byte[] respByteSha256Aes = AESUtil.AesEncryptSec(respbyteSha256, cntrKey);
             String newSign = Convert.ToBase64String(respByteSha256Aes);
-            Boolean dev = signEquals(newSign, sgn);
-            if (!dev)
+            Boolean signCheck = signEquals(newSign, sgn);
+            if (!signCheck)
             {
                 throw new SDKException(SDKExceptionEnums.GetEnumDescription(SDKEnum.SDK0200011));
             }

@@ -13,8 +13,7 @@ namespace Brariza.Cobp.SDK
             byte[] utf8 = Encoding.UTF8.GetBytes(data);
             
             //创建SHA256对象
-            byte[] resultHash = SHA256.Create().ComputeHash(utf8);
-            return resultHash;
+            return SHA256.Create().ComputeHash(utf8);
         }
 
         /// <summary>
@@ -23,8 +22,7 @@ namespace Brariza.Cobp.SDK
         public static byte[] sha256Sec(byte[] bytes)
         {            
             //创建SHA256对象
-            byte[] resultHash = SHA256.Create().ComputeHash(bytes);
-            return resultHash;
+            return SHA256.Create().ComputeHash(bytes);
         }
 
 
