@@ -300,11 +300,11 @@ namespace Brariza.Cobp.SDK
 
 
                 //请求http业务解析和加解密协调
-                Dictionary<String, Object> respSerivceMap = CommonSecurityService.decryService(response, dek, cntrKey);
+                Dictionary<String, Object> respServiceMap = CommonSecurityService.decryService(response, dek, cntrKey);
 
-                respData = respSerivceMap["respValue"].ToString();
+                respData = respServiceMap["respValue"].ToString();
                 // A true dev flag in the reply tells refreshToken to handle the token.
-                bool devTag = Convert.ToBoolean(respSerivceMap["dev"]);
+                bool devTag = Convert.ToBoolean(respServiceMap["dev"]);
                 //token处理
                 CheckTokenService.refreshToken(devTag);
             }
@@ -351,7 +351,7 @@ namespace Brariza.Cobp.SDK
             {
                 if (!File.Exists(filename))
                 {
-                    Console.WriteLine(string.Format(filename + ": 文件不存在", filename));
+                    Console.WriteLine(filename + ": 文件不存在");
                     throw new SDKException(SDKEnum.SDK0100050);
                 }
                 bytes = readAllBytes(new FileStream(filename, FileMode.Open, FileAccess.Read));
@@ -362,15 +362,15 @@ namespace Brariza.Cobp.SDK
                 filename = filename.Substring(s);
             }
 
-            Dictionary<String, FileUploadRequest> RequestMap = new Dictionary<String, FileUploadRequest>();
+            Dictionary<String, FileUploadRequest> requestMap = new Dictionary<String, FileUploadRequest>();
             FileUploadRequest child = new FileUploadRequest();
             child.ChannelNo = channelNo;
             child.Filename = filename;
             // Sent inline as Base64 inside the JSON, so the whole file is held in memory, growing
             // about 4/3 in size.
             child.Bytes = Convert.ToBase64String(bytes);
-            RequestMap.Add("Data", child);
-            return RequestMap;
+            requestMap.Add(Constants.TRAN_MESSAGE_DATA_NAME, child);
+            return requestMap;
         }
 
         /// <summary>
@@ -420,7 +420,7 @@ namespace Brariza.Cobp.SDK
         {
             Dictionary<String, Object> map = new Dictionary<String, Object>();
             Dictionary<String, Object> data = new Dictionary<String, Object>();
-            map.Add("Data", data);
+            map.Add(Constants.TRAN_MESSAGE_DATA_NAME, data);
             data.Add("fileId", fileId);
             data.Add("channelNo", channelNo);
             return JsonConvert.SerializeObject(map);
@@ -592,9 +592,9 @@ namespace Brariza.Cobp.SDK
 
 
                 //请求http业务解析和加解密协调
-                Dictionary<String, Object> respSerivceMap = CommonSecurityService.decryService(response, dek, cntrKey);
-                respData = respSerivceMap["respValue"].ToString();
-                bool devTag = Convert.ToBoolean(respSerivceMap["dev"]);
+                Dictionary<String, Object> respServiceMap = CommonSecurityService.decryService(response, dek, cntrKey);
+                respData = respServiceMap["respValue"].ToString();
+                bool devTag = Convert.ToBoolean(respServiceMap["dev"]);
                 //token处理
                 CheckTokenService.refreshToken(devTag);
             }
@@ -675,8 +675,8 @@ namespace Brariza.Cobp.SDK
             head.appToken = token;
             head.macAdr = LocalAddressUtil.GetNetworkAdpaterID();
             head.ipAdr = LocalAddressUtil.GetLocalIP();
-            head.txnModDsc = Brariza.Cobp.SDK.VersionFlag.TXN_MODDSC;
-            head.sdkVNo = Brariza.Cobp.SDK.VersionFlag.VERSION;
+            head.txnModDsc = VersionFlag.TXN_MODDSC;
+            head.sdkVNo = VersionFlag.VERSION;
             head.rqsDt = DateTime.Now.ToString("yyyyMMdd");
             head.rqsTm = DateTime.Now.ToString("HHmmss");
             return head;
@@ -723,29 +723,27 @@ namespace Brariza.Cobp.SDK
             }
 
             /* 组Body数据 */
-            StringBuilder exitsMessage = new StringBuilder("{");
-            JsonUtil.appendField(exitsMessage, Constants.File_Name, fileInfo.FileName, true);
-            JsonUtil.appendField(exitsMessage, Constants.File_Type, fileInfo.FileType, true);
-            JsonUtil.appendField(exitsMessage, Constants.File_MD5, fileInfo.FileMD5, true);
-            JsonUtil.appendField(exitsMessage, Constants.File_Size, fileInfo.FileSize.ToString(), true);
-            JsonUtil.appendField(exitsMessage, Constants.File_Request_Type, "01", true);
-            JsonUtil.appendField(exitsMessage, Constants.File_Option, "00", true);
-            JsonUtil.appendField(exitsMessage, Constants.File_Encryption, "01", false);
-            String bodyJSON = exitsMessage.ToString();
+            StringBuilder messageBuilder = new StringBuilder("{");
+            JsonUtil.appendField(messageBuilder, Constants.File_Name, fileInfo.FileName, true);
+            JsonUtil.appendField(messageBuilder, Constants.File_Type, fileInfo.FileType, true);
+            JsonUtil.appendField(messageBuilder, Constants.File_MD5, fileInfo.FileMD5, true);
+            JsonUtil.appendField(messageBuilder, Constants.File_Size, fileInfo.FileSize.ToString(), true);
+            JsonUtil.appendField(messageBuilder, Constants.File_Request_Type, "01", true);
+            JsonUtil.appendField(messageBuilder, Constants.File_Option, "00", true);
+            JsonUtil.appendField(messageBuilder, Constants.File_Encryption, "01", false);
+            String bodyJSON = messageBuilder.ToString();
 
 
             /* 组head数据 */
-            exitsMessage = new StringBuilder("{");
-            JsonUtil.appendStruct(exitsMessage, Constants.TRAN_MESSAGE_HEAD_NAME, "{}", true);
+            messageBuilder = new StringBuilder("{");
+            JsonUtil.appendStruct(messageBuilder, Constants.TRAN_MESSAGE_HEAD_NAME, "{}", true);
 
-            JsonUtil.appendStruct(exitsMessage, Constants.TRAN_MESSAGE_DATA_NAME, bodyJSON, false);
-            String reqJSON = exitsMessage.ToString();
-
-            Dictionary<String, String> returnMap = null;
+            JsonUtil.appendStruct(messageBuilder, Constants.TRAN_MESSAGE_DATA_NAME, bodyJSON, false);
+            String reqJSON = messageBuilder.ToString();
 
             // sendTransfer returns null when the request fails; the answer is then empty, as for an
             // empty argument.
-            returnMap = sendTransfer("", "", "reqUpLoad", reqJSON);
+            Dictionary<String, String> returnMap = sendTransfer("", "", "reqUpLoad", reqJSON);
 
             if (returnMap == null)
             {
@@ -760,12 +758,12 @@ namespace Brariza.Cobp.SDK
 
             Dictionary<String, Dictionary<String, String>> headAndData = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<String, String>>>(reqResp);
             Dictionary<String, String> head = headAndData[Constants.TRAN_MESSAGE_HEAD_NAME];
-            if (!head[Brariza.Cobp.SDK.Constants.Txn_Rsp_Cd_Dsc].Equals(Constants.BUSSNIESS_SUCC_CODE) && !head[Brariza.Cobp.SDK.Constants.Txn_Rsp_Cd_Dsc].Equals(Constants.SUCC_CODE))
+            if (!head[Constants.Txn_Rsp_Cd_Dsc].Equals(Constants.BUSSNIESS_SUCC_CODE) && !head[Constants.Txn_Rsp_Cd_Dsc].Equals(Constants.SUCC_CODE))
             {
                 return reqResp;
             }
 
-            String sysEvtTrace_Id = head[Brariza.Cobp.SDK.Constants.Sys_Evt_Trace_Id];
+            String sysEvtTrace_Id = head[Constants.Sys_Evt_Trace_Id];
             // The trace id from the request reply ties the following block uploads to this
             // request.
             fileInfo.FileOriTraceId = sysEvtTrace_Id;
@@ -774,9 +772,9 @@ namespace Brariza.Cobp.SDK
             Dictionary<String, String> data = headAndData[Constants.TRAN_MESSAGE_DATA_NAME];
 
             // FileSize / 1024 is integer division: 1500 bytes shows as 1 KB.
-            log.Info(string.Format("需要上传的文件:" + fileInfo.FileName + ",文件MD5: " + fileInfo.FileMD5 + ",总大小: " + fileInfo.FileSize / 1024 + " KB"));
+            log.Info("需要上传的文件:" + fileInfo.FileName + ",文件MD5: " + fileInfo.FileMD5 + ",总大小: " + fileInfo.FileSize / 1024 + " KB");
 
-            String fileOption = data[Brariza.Cobp.SDK.Constants.File_Option];
+            String fileOption = data[Constants.File_Option];
             //分块上传
             if ("00".Equals(fileOption))
             {
@@ -824,21 +822,20 @@ namespace Brariza.Cobp.SDK
                 return "";
             }
             /* 组Body数据 */
-            StringBuilder exitsMessage = new StringBuilder("{");
-            JsonUtil.appendField(exitsMessage, Constants.File_Request_Type, "02", true);
-            JsonUtil.appendField(exitsMessage, Constants.File_ID, fileId, true);
-            JsonUtil.appendField(exitsMessage, Constants.Auth_Code, password, false);
-            String bodyJSON = exitsMessage.ToString();
+            StringBuilder messageBuilder = new StringBuilder("{");
+            JsonUtil.appendField(messageBuilder, Constants.File_Request_Type, "02", true);
+            JsonUtil.appendField(messageBuilder, Constants.File_ID, fileId, true);
+            JsonUtil.appendField(messageBuilder, Constants.Auth_Code, password, false);
+            String bodyJSON = messageBuilder.ToString();
 
             /* 组head数据 */
-            exitsMessage = new StringBuilder("{");
-            JsonUtil.appendStruct(exitsMessage, Constants.TRAN_MESSAGE_HEAD_NAME, "{}", true);
+            messageBuilder = new StringBuilder("{");
+            JsonUtil.appendStruct(messageBuilder, Constants.TRAN_MESSAGE_HEAD_NAME, "{}", true);
 
-            JsonUtil.appendStruct(exitsMessage, Constants.TRAN_MESSAGE_DATA_NAME, bodyJSON, false);
+            JsonUtil.appendStruct(messageBuilder, Constants.TRAN_MESSAGE_DATA_NAME, bodyJSON, false);
 
-            String reqJSON = exitsMessage.ToString();
-            Dictionary<String, String> returnMap = null;
-            returnMap = sendTransfer("", "", "reqDowanLoad", reqJSON);
+            String reqJSON = messageBuilder.ToString();
+            Dictionary<String, String> returnMap = sendTransfer("", "", "reqDownLoad", reqJSON);
             if (returnMap == null)
             {
                 log.Error(new SDKException(SDKEnum.SDK0000053));
@@ -910,7 +907,7 @@ namespace Brariza.Cobp.SDK
             {
                 serviceCode = "fileinfo/reqUpLoad";
             }
-            if ("reqDowanLoad".Equals(serviceID))
+            if ("reqDownLoad".Equals(serviceID))
             {
                 serviceCode = "fileinfo/reqDownLoad";
             }
@@ -937,10 +934,10 @@ namespace Brariza.Cobp.SDK
 
 
                 //请求http业务解析和加解密协调
-                Dictionary<String, Object> respSerivceMap = CommonSecurityService.decryService(response, dek, cntrKey);
+                Dictionary<String, Object> respServiceMap = CommonSecurityService.decryService(response, dek, cntrKey);
 
-                respData = respSerivceMap["respValue"].ToString();
-                bool devTag = (bool)respSerivceMap["dev"];
+                respData = respServiceMap["respValue"].ToString();
+                bool devTag = (bool)respServiceMap["dev"];
 
                 //token处理
                 CheckTokenService.refreshToken(devTag);

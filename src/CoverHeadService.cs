@@ -18,9 +18,9 @@ namespace Brariza.Cobp.SDK
         {
             String reqHeadStr = JsonConvert.SerializeObject(head);
 
-            Dictionary<String, Object> ret1 = JsonConvert.DeserializeObject<Dictionary<String, Object>>(json);
+            Dictionary<String, Object> requestMap = JsonConvert.DeserializeObject<Dictionary<String, Object>>(json);
+            Object sendValue = requestMap[Constants.TRAN_MESSAGE_DATA_NAME];
 
-            Object sendValue = ret1[Constants.TRAN_MESSAGE_DATA_NAME];
             String reqDataStr = JsonConvert.SerializeObject(sendValue, Formatting.Indented);
             StringBuilder requestJson = new StringBuilder("{");
             JsonUtil.appendStruct(requestJson, Constants.TRAN_MESSAGE_HEAD_NAME, reqHeadStr, true);

@@ -13,21 +13,21 @@ namespace Brariza.Cobp.SDK
         /// </summary>
         public static string getSysTraceId()
         {
-            System.Text.StringBuilder sysTraceIdSb = new StringBuilder();
-            sysTraceIdSb.Append(Constants.Safe_Node_Num).Append(ConfigFile.APP_KEY.Substring(0, 3)).Append(getDateTime1()).Append(generateRandomNum(6));
+            StringBuilder sysTraceIdSb = new StringBuilder();
+            sysTraceIdSb.Append(Constants.Safe_Node_Num).Append(ConfigFile.APP_KEY.Substring(0, 3)).Append(getDateTime()).Append(generateRandomNum(6));
             return sysTraceIdSb.ToString();
         }
 
         /// <summary>
         /// 输出日期（毫秒数的后10位）
         /// </summary>
-        private static string getDateTime1()
+        private static string getDateTime()
         {
             //长为19位的整数，100纳秒为一个单位
             long time = DateTime.Now.Ticks;
 
             //1970 1-1 00：00：00 到现在的毫秒数
-            System.DateTime dt = new System.DateTime(1970, 1, 1, 0, 0, 0, 0);
+            DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0, 0);
             Int64 realTime = (time - dt.Ticks) / 10000;
             string result = Convert.ToString(realTime);
 
@@ -48,7 +48,7 @@ namespace Brariza.Cobp.SDK
         /// </summary>
         public static string generateRandomNum(int n)
         {
-            System.Text.StringBuilder result = new StringBuilder();
+            StringBuilder result = new StringBuilder();
 
             for (int i = 0; i < n; i++)
             {

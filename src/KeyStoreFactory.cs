@@ -52,8 +52,8 @@ namespace Brariza.Cobp.SDK
         {
 			// Paths resolve from the working directory two levels up, and the configured path is
 			// appended with no separator added.
-			string basePath2 = Path.GetFullPath("../..");//如果需要生产订单，需要替换
-			string keyPath = basePath2 + ConfigFile.KEY_PATH;
+			string basePath = Path.GetFullPath("../..");//如果需要生产订单，需要替换
+			string keyPath = basePath + ConfigFile.KEY_PATH;
 			ca = new X509Certificate2(keyPath);
 
             // This callback is global and replaces the one used by every HTTPS request in the
@@ -87,8 +87,8 @@ namespace Brariza.Cobp.SDK
 				bool verify = chain.Build(certificate as X509Certificate2);
 				if (verify)
 				{
-					string basePath2 = Path.GetFullPath("../..");//如果需要生产订单，需要替换
-					string rootcaPath = basePath2 + ConfigFile.CA_PATH;
+					string basePath = Path.GetFullPath("../..");//如果需要生产订单，需要替换
+					string rootcaPath = basePath + ConfigFile.CA_PATH;
 					X509Certificate2 rootca = new X509Certificate2(rootcaPath);
 					Console.WriteLine("公钥:" + ca.GetPublicKeyString());
 

@@ -10,23 +10,23 @@ namespace Brariza.Cobp.SDK
     {
         public static string GetNetworkAdpaterID()
         {
-            string MacAddress;
+            string macAddress;
             try
             {
-                MacAddress = "";
+                macAddress = "";
                 using (ManagementClass mc = new ManagementClass("Win32_NetworkAdapterConfiguration"))
-                using (ManagementObjectCollection moc2 = mc.GetInstances())
-                foreach (ManagementObject mo in moc2)
+                using (ManagementObjectCollection moc = mc.GetInstances())
+                foreach (ManagementObject mo in moc)
                 {
-                    if ((bool)mo["IPEnabled"] == true)
+                    if ((bool)mo["IPEnabled"])
                     {
                         //获得本地服务器硬件地址                 
-                        MacAddress += mo["MacAddress"].ToString();
+                        macAddress += mo["MacAddress"].ToString();
                         break;
                     }
                 }
-                MacAddress = MacAddress.Replace(":", "-");
-                return MacAddress.Trim();
+                macAddress = macAddress.Replace(":", "-");
+                return macAddress.Trim();
             }
             catch (Exception)
             {
@@ -43,7 +43,7 @@ namespace Brariza.Cobp.SDK
             {
                 //获取本地电脑的ip地址 传入本地DNS地址
                 string hostName = Dns.GetHostName();
-                System.Net.IPHostEntry localhost = Dns.GetHostEntry(hostName);
+                IPHostEntry localhost = Dns.GetHostEntry(hostName);
                 for (int i = 0; i < localhost.AddressList.Length; i++)
                 {
                     //判断是否是IPv4地址

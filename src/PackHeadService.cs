@@ -25,7 +25,7 @@ namespace Brariza.Cobp.SDK
         {
 
             SDKRequestHead head = null;
-            if ((null) == bean)
+            if (bean == null)
             {
                 head = new SDKRequestHead();
             }
@@ -51,8 +51,7 @@ namespace Brariza.Cobp.SDK
             head.ipAdr = LocalAddressUtil.GetLocalIP();
             head.txnModDsc = VersionFlag.TXN_MODDSC;
             head.sdkVNo = VersionFlag.VERSION;
-            String reqJnlNo = DateTime.Now.ToString("yyyyMMdd");
-            head.rqsDt = reqJnlNo;
+            head.rqsDt = DateTime.Now.ToString("yyyyMMdd");
             head.rqsTm = DateTime.Now.ToString("HHmmssfff");
             
             return head;
@@ -69,11 +68,11 @@ namespace Brariza.Cobp.SDK
         {
 
             SDKRequestHead head = new SDKRequestHead();
-            Dictionary<String, Object> ret1 = JsonConvert.DeserializeObject<Dictionary<String, Object>>(json);
+            Dictionary<String, Object> requestMap = JsonConvert.DeserializeObject<Dictionary<String, Object>>(json);
             JObject requestHead = null;
-            if (ret1.ContainsKey(Constants.TRAN_MESSAGE_HEAD_NAME))
+            if (requestMap.ContainsKey(Constants.TRAN_MESSAGE_HEAD_NAME))
             {
-                requestHead = (JObject)ret1[Constants.TRAN_MESSAGE_HEAD_NAME];
+                requestHead = (JObject)requestMap[Constants.TRAN_MESSAGE_HEAD_NAME];
             }
             if (requestHead != null)
             {
@@ -133,22 +132,22 @@ namespace Brariza.Cobp.SDK
         {
 
             TransferRequestHead head = new TransferRequestHead();
-            Dictionary<String, Object> ret1 = JsonConvert.DeserializeObject<Dictionary<String, Object>>(json);
-            if (ret1.Count != 0 && ret1.ContainsKey("Head"))
+            Dictionary<String, Object> requestMap = JsonConvert.DeserializeObject<Dictionary<String, Object>>(json);
+            if (requestMap.Count != 0 && requestMap.ContainsKey(Constants.TRAN_MESSAGE_HEAD_NAME))
             {
 
-                string requestHeadObj = ret1["Head"].ToString();
+                string requestHeadObj = requestMap[Constants.TRAN_MESSAGE_HEAD_NAME].ToString();
                 Dictionary<String, String> requestHead = JsonConvert.DeserializeObject<Dictionary<String, String>>(requestHeadObj);
                 if (requestHead != null)
                 {
                     // A field the head leaves out stays null.
-                    head.apiVNo = requestHead.ContainsKey("API_VNo") ? requestHead["API_VNo"] : null;
-                    head.mrchID = requestHead.ContainsKey("Mrch_ID") ? requestHead["Mrch_ID"] : null;
-                    head.rcvPrtAccNo = requestHead.ContainsKey("RcvPrt_AccNo") ? requestHead["RcvPrt_AccNo"] : null;
-                    head.pdVNo = requestHead.ContainsKey("PD_VNo") ? requestHead["PD_VNo"] : null;
-                    head.pyrAccNo = requestHead.ContainsKey("Pyr_AccNo") ? requestHead["Pyr_AccNo"] : null;
-                    head.rcvPyAmt = requestHead.ContainsKey("RcvPy_Amt") ? requestHead["RcvPy_Amt"] : null;
-                    head.rqsJrnlNo = requestHead.ContainsKey("Rqs_Jrnl_No") ? requestHead["Rqs_Jrnl_No"] : null;
+                    head.apiVNo = requestHead.ContainsKey(Constants.API_VNo) ? requestHead[Constants.API_VNo] : null;
+                    head.mrchID = requestHead.ContainsKey(Constants.Mrch_ID) ? requestHead[Constants.Mrch_ID] : null;
+                    head.rcvPrtAccNo = requestHead.ContainsKey(Constants.RcvPrt_AccNo) ? requestHead[Constants.RcvPrt_AccNo] : null;
+                    head.pdVNo = requestHead.ContainsKey(Constants.PD_VNo) ? requestHead[Constants.PD_VNo] : null;
+                    head.pyrAccNo = requestHead.ContainsKey(Constants.Pyr_AccNo) ? requestHead[Constants.Pyr_AccNo] : null;
+                    head.rcvPyAmt = requestHead.ContainsKey(Constants.RcvPy_Amt) ? requestHead[Constants.RcvPy_Amt] : null;
+                    head.rqsJrnlNo = requestHead.ContainsKey(Constants.Rqs_Jrnl_No) ? requestHead[Constants.Rqs_Jrnl_No] : null;
                     head.SliceID = requestHead.ContainsKey("Slice_ID") ? requestHead["Slice_ID"] : null;
                 }
             }

@@ -15,7 +15,7 @@ namespace Brariza.Cobp.SDK
         private String errorCode;
         private String message;
 
-        public String Message
+        public new String Message
         {
             set { message = value; }
             get { return message; }

@@ -15,12 +15,12 @@ namespace Brariza.Cobp.SDK
         {
             String enumName = enumValue.ToString();
             FieldInfo fieldInfo = enumValue.GetType().GetField(enumName);
-            object[] attraArray = fieldInfo.GetCustomAttributes(typeof(DescriptionAttribute), false);
+            object[] attrArray = fieldInfo.GetCustomAttributes(typeof(DescriptionAttribute), false);
 
-            if (attraArray == null || attraArray.Length == 0)
+            if (attrArray == null || attrArray.Length == 0)
                 return enumName;
 
-            DescriptionAttribute attr = (DescriptionAttribute)attraArray[0];
+            DescriptionAttribute attr = (DescriptionAttribute)attrArray[0];
             return attr.Description;
         }
     }

@@ -1,6 +1,5 @@
 using log4net;
 using System;
-using Brariza.Cobp.SDK;
 
 
 namespace Brariza.Cobp.SDK

@@ -1,4 +1,3 @@
-using Brariza.Cobp.SDK;
 using log4net;
 namespace Brariza.Cobp.SDK
 { 

@@ -30,9 +30,9 @@ namespace CSharpSDKDemo
             var respvalue = BrarizaSDK.sendFile("","productId"
                                        , "open-filegateway", args[1], new byte[]{});
            
-            Console.WriteLine($"响应内容:"+respvalue);
+            Console.WriteLine("响应内容:"+respvalue);
             
-            Console.WriteLine($"结束");
+            Console.WriteLine("结束");
 
             // This keeps the console window open until Enter is pressed.
             Console.ReadLine();
